@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Manage Apple game services and achievements
+/// </summary>
+public abstract class GameServicesIos : GameServices {
+}
