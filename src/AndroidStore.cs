@@ -60,7 +60,7 @@ public class AndroidStore : MonoBehaviour
 	void HandleBillingSupported()
 	{
 		m_canPurchase = true;
-		if (GameController.GetHudController() == null || GameController.GetHudController().GetCurrentScene() == SceneIndex.Game)
+		if (GameController.GetHudController() == null || GameController.GetHudController().GetCurrentScene() == GameScenes.GAME)
 		{
 			EventController.GameLoaded += HandleDefinitionsLoaded;
 		}

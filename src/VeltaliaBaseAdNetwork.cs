@@ -800,7 +800,7 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
     /// The caller's dictionary is changed in place. play_from_cache is written only when non-empty,
     /// so an existing value in extra stays.
     /// </summary>
-    public void Cache(string type, Dictionary<string, object>extra, string play_from_cache)
+    public void Cache(string type, Dictionary<string, object>extra, string play_from_cache = null)
     {
         if (!Can(type)) {
             return;

@@ -1,0 +1,8 @@
+public enum DetailLevels
+{
+    TOASTER,
+    LOW,
+    MEDIUM,
+    HIGH,
+    MAX
+}

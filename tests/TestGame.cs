@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Boots the game's own start on the engine stand-in with a fresh data folder, and drives it by name.
+/// </summary>
+static class TestGame
+{
+    public static string Boot(string dataPath = null, bool unreachable = false, string facebookName = null)
+    {
+        if (dataPath == null)
+        {
+            dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        }
+        Environment.SetEnvironmentVariable("PLAYFAB_UNREACHABLE", unreachable ? "1" : null);
+        Environment.SetEnvironmentVariable("FB_FIRST_NAME", facebookName);
+        Engine.Boot(dataPath);
+        return dataPath;
+    }
+
+    public static void Run(float seconds)
+    {
+        Engine.Run(seconds);
+    }
+
+    public static bool RunUntil(Func<bool> condition, float maxSeconds)
+    {
+        for (float t = 0; t < maxSeconds; t += 1f / 60f)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            Engine.Step();
+        }
+        return condition();
+    }
+
+    public static void Click(string name)
+    {
+        Assert.True(Engine.Click(name), "no active button " + name);
+    }
+
+    public static bool Shown(string name)
+    {
+        return Engine.Find(name) != null;
+    }
+}
