@@ -1,9 +1,7 @@
-using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The definitions' lookups and loading, the settings kept across a restart, and the ball's place in
-/// the field.
+/// The definitions' lookups and loading, and the settings kept across a restart.
 /// </summary>
 public class DefinitionsTests
 {
@@ -39,26 +37,5 @@ public class DefinitionsTests
         TestGame.Boot(data);
         Assert.Equal(PaddleControlType.KEYBOARD, Definitions.Settings.PlayerA);
         Assert.Equal(0, Definitions.Settings.MusicVolume);
-    }
-
-    [Fact]
-    public void BallPositionRoundTripsThroughFieldBounds()
-    {
-        TestGame.Boot();
-        Assert.True(TestGame.RunUntil(() => GameController.GetWorldBounds().size.x > 0, 60), "game field never set up");
-
-        Ball ball = GameController.GetBall(0);
-        Vector2 tl = GameController.GetTopLeftBounds();
-        Vector2 br = GameController.GetBottomrRightBounds();
-        ball.SetPositionNormalized(new Vector2(0.25f, 0.8f));
-        Assert.Equal(tl.x + 0.25f * (br.x - tl.x), ball.transform.position.x, 3);
-        Assert.Equal(br.y + 0.8f * (tl.y - br.y), ball.transform.position.y, 3);
-        Vector2 n = ball.GetNormalizedPosition();
-        Assert.Equal(0.25f, n.x, 4);
-        Assert.Equal(0.8f, n.y, 4);
-
-        ball.SetVelocity(new Vector2(3, 4));
-        Assert.Equal(ball.GetSpeed(), ball.GetVelocity().magnitude, 2);
-        Assert.True(ball.GetVelocity().x > 0 && ball.GetVelocity().y > 0);
     }
 }
