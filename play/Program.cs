@@ -23,7 +23,7 @@ static class Program
                     Console.WriteLine("--- screen at " + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s");
                     foreach (string s in Engine.Show()) Console.WriteLine(s);
                     break;
-                case "click": ok = Engine.Click(Arg(a, 1)); Engine.Step(); break;
+                case "click": ok = Engine.Click(a.Length > 2 ? a[1] + " " + a[2] : Arg(a, 1)); Engine.Step(); break;
                 case "toggle": ok = Engine.SetToggle(Arg(a, 1), Arg(a, 2) != "off"); Engine.Step(); break;
                 case "type": ok = Engine.Type(Arg(a, 1), Arg(a, 2)); Engine.Step(); break;
                 case "touch": Engine.Touch(Num(a, 1, 0), Num(a, 2, 0)); Engine.Step(); break;

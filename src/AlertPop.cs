@@ -230,8 +230,9 @@ public class AlertPop : MonoBehaviour {
         }
         else
         {
-            // When the queue is not empty, the queue head is shown instead of this call's alert.
-            if (m_alertQueue.Count > 0 )
+            // When the queue is not empty, the queue head is shown instead of this call's alert;
+            // a priority one (as ProcessQueue re-shows the head it took) goes straight on.
+            if (!priority && m_alertQueue.Count > 0 )
             {
                 ProcessQueue();
                 return;
@@ -364,7 +365,7 @@ public class AlertPop : MonoBehaviour {
             m_alertQueue.RemoveAt(0);
             // Re-shown through the overload that colours every button green and uses height 400,
             // whatever colours or size it was queued with.
-            Show(a.id, a.title, a.message, a.buttons, a.onClose, false, a.type, 400);
+            Show(a.id, a.title, a.message, a.buttons, a.onClose, true, a.type, 400);
         }
     }
 

@@ -67,9 +67,9 @@ public class AnalyticSystem : MonoBehaviour
 		                                      "onInAppBillingSuccess",
 		                                      "onInAppBillingFailure");
 
-		// Count 1 together with the trigger-once flag reports conversion for the first purchase
-		// only.
-		if (GameSave.IAPs.Count == 1 && !GameSave.HasTriggeredOnce("FirstPurchase"))
+		// The purchase is recorded only after this, so no recorded purchase together with the
+		// trigger-once flag reports conversion for the first purchase only.
+		if (GameSave.IAPs.Count == 0 && !GameSave.HasTriggeredOnce("FirstPurchase"))
 		{
 			GameSave.TriggerOnce("FirstPurchase");
 			ReportEvent("conversion", new Dictionary<string,object>

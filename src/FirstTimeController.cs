@@ -218,6 +218,7 @@ public class FirstTimeController : MonoBehaviour
         // If the social name is rejected, the player falls back to typing a name.
         if (string.IsNullOrEmpty(name) || IsBadName(name))
         {
+            AdPop.Hide();
             textWelcome.text = "Please enter a user name to play!";
             // The social button is hidden so the sign-in cannot be retried from this screen.
             holderFBButton.gameObject.SetActive(false);

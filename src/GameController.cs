@@ -422,8 +422,8 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Sums the durations of every level before the given one; loop index i starts at 0, so level 1
-    /// gives 0 and level 3 gives GetNextLevelForLevel(0) + GetNextLevelForLevel(1) = 13 + 15 = 28.
+    /// Sums the durations of every level before the given one, so level 1 gives 0 and level 3 gives
+    /// GetNextLevelForLevel(1) + GetNextLevelForLevel(2) = 15 + 17 = 32.
     /// </summary>
     public static float GetTotalTimeForLevel(int level)
     {
@@ -432,7 +432,7 @@ public class GameController : MonoBehaviour
             return 0;
         }
         float time = 0;
-        for (int i = 0; i < level - 1; i++)
+        for (int i = 1; i < level; i++)
         {
             time += GetNextLevelForLevel(i);
         }
@@ -1332,6 +1332,8 @@ public class GameController : MonoBehaviour
         if (new_scene == GameScenes.MENU && old_scene == GameScenes.LOSING)
         {
             InitGame();
+            // The new match replaces the lost one as the saved match.
+            GameSave.CurrentGame = GetGameSerializable();
             // InitGame cleared PausedAt, so it is set again here.
             PausedAt = Time.time;
         }
@@ -1487,10 +1489,10 @@ public class GameController : MonoBehaviour
         s_instance.PausedTime = 0;
         s_instance.PausedAt = -1;
         s_instance.CurrentLevel = gs.gameLevel;
-        // LevelStartedTime is derived from elapsed time minus the summed durations of earlier
-        // levels, so the remaining level time is rebuilt from gameTime alone. Example: level 3,
-        // gameTime 40 gives 40 - (13 + 15) = 12 seconds into level 3.
-        s_instance.LevelStartedTime = gs.gameTime - GetTotalTimeForLevel(gs.gameLevel);
+        // The level started on the game clock after the summed durations of earlier levels, so the
+        // remaining level time is rebuilt from gameTime alone. Example: level 3, gameTime 40 gives
+        // 40 - (15 + 17) = 8 seconds into level 3.
+        s_instance.LevelStartedTime = GetTotalTimeForLevel(gs.gameLevel);
         s_instance.NextLevelTime = GetNextLevelForLevel(gs.gameLevel);
         s_instance.playerBuuid = gs.pb_uuid;
         // A save without an opponent id fetches a new opponent; otherwise the saved one is kept

@@ -430,6 +430,8 @@ public class PlayFabClientPlugin: QueryTriggered{
 			PlayFabClientAPI.GetUserData (new GetUserDataRequest { Keys=required_keys, PlayFabId = store [i].PlayFabId }, (GetUserDataResult r) => {
 				HandleGetLeaderboardUserResult(r, lbe, entries);}, (PlayFabError e) => {FinishQuery(1);HandleError(e);lbe.loading = false;CheckAllEntries(entries);});
 		}
+		if (store.Count == 0)
+			CheckAllEntries(entries);
 	}
 
 	void HandleGetLeaderboardUserResult(GetUserDataResult result, LeaderboardEntry lbe, List<LeaderboardEntry> entries){

@@ -359,11 +359,11 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes the first match in list order and replaces the entry with a new merged dictionary.
-    /// References held to the old entry stop tracking the list.
+    /// Takes the newest match, as the other lookups do, and replaces the entry with a new merged
+    /// dictionary. References held to the old entry stop tracking the list.
     /// </summary>
     protected virtual bool UpdateExtraInList(Dictionary<string, object> extra, List<Dictionary<string, object>> list, List<string> extra_passive = null) {
-        for (int i = 0; i < list.Count; i++)
+        for (int i = list.Count - 1; i >= 0; i--)
         {
             // Only compare on passive 
             List<string> matchers = new List<string>(match_passive);

@@ -1,0 +1,162 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Losing a match: the entry sent to the server, the losing screen and its rows, and using a life.
+/// </summary>
+public class LosingTests
+{
+    static string StartMatch()
+    {
+        string data = TestGame.Boot();
+        Definitions.Settings.Tutorial = false;
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
+        Engine.Type("NameField", "Tester");
+        TestGame.Click("AcceptButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 30), "match never started");
+        return data;
+    }
+
+    static void Score(bool a, int points)
+    {
+        for (int i = 0; i < points; i++)
+        {
+            if (a) EventController.OnPlayerAScore(); else EventController.OnPlayerBScore();
+        }
+    }
+
+    // Trails the running level and waits for the losing screen with its rows loaded.
+    static void LoseLevel()
+    {
+        Score(false, 30);
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.LOSING && !TestGame.Shown("LeaderboardLoading"), 40), "no losing screen");
+    }
+
+    static string Text(string name)
+    {
+        GameObject go = Engine.Find(name);
+        return go == null ? null : go.GetComponent<Text>().text;
+    }
+
+    static string Row(int i, string part)
+    {
+        return Engine.Find("Entry_" + i.ToString("D4")).transform.Find(part).GetComponent<Text>().text;
+    }
+
+    static Color RowColor(int i, string part)
+    {
+        return Engine.Find("Entry_" + i.ToString("D4")).transform.Find(part).GetComponent<Image>().color;
+    }
+
+    [Fact]
+    public void TrailingAtLevelEndSendsEntryShowsLosingScreenAndMenuRestarts()
+    {
+        string data = StartMatch();
+        LeaderboardEntry sent = null;
+        EventController.CloudScriptRequest += (f, a) => sent = f == "SetLeaderboard" ? ((GameSave.SetLeaderboardRequest)a).l : sent;
+        Score(true, 30);
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "level 1 not won");
+        Score(false, 60);
+        Assert.True(TestGame.RunUntil(() => Text("AdPopMessage") == "Setting up some stuff", 20), "no pop-up at level end");
+        Assert.Equal(GameScenes.GAME, GameController.GetCurrentScene());
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.LOSING, 5), "no losing screen");
+        Assert.False(TestGame.Shown("AdPopMessage"));
+
+        Assert.Equal(2, sent.level);
+        Assert.Equal(GameController.GetRankForGame(2, 0, sent.powerups, sent.time, 0), sent.rank);
+        Assert.Equal("Tester", Text("MyResultName"));
+        Assert.Equal("Level 2", Text("MyResultLevel"));
+        Assert.Equal("32s", Text("MyResultTime"));
+        Assert.Equal("Use Life (3 Left)", Text("LifeText"));
+        Assert.True(TestGame.Shown("UseLifeButton"));
+
+        // The menu resets the match, also as the saved match a restart resumes.
+        TestGame.Click("LosingMenuButton");
+        TestGame.Run(0.5f);
+        TestGame.Click("PlayButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 10), "no new match");
+        TestGame.Run(1);
+        Assert.Equal(1, GameController.GetCurrentLevel());
+        Assert.Equal("Score: 0", Text("PlayerAScore"));
+        Assert.True(GameController.GetTime() < 2, "clock not restarted");
+        TestGame.Run(4);
+        TestGame.Boot(data);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayButton"), 30), "no menu after restart");
+        TestGame.Click("PlayButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 10), "no match after restart");
+        Assert.Equal(1, GameController.GetCurrentLevel());
+    }
+
+    [Fact]
+    public void LosingRowsAreReadBackFromTheServerAroundThePlayer()
+    {
+        StartMatch();
+        // One power-up puts the player's rank between the seeded Emil and Fay.
+        EventController.OnPowerupActivated("Wide", 1, GameController.GetPlayerA());
+        LoseLevel();
+
+        Assert.Null(Engine.Find("Entry_0003"));
+        Assert.Equal(new[] { "5", "Emil", "Level 2", "32s" }, new[] { Row(0, "RowPosition"), Row(0, "RowName"), Row(0, "RowLevel"), Row(0, "RowTime") });
+        Assert.Equal(new Color(1, 1, 1, 1), RowColor(0, "RowShaft"));
+        Assert.Equal(new Color(0.3f, 0.3f, 1, 1), RowColor(0, "RowSides"));
+        // The player's own row: saved without colours, read back as the default red and blue.
+        Assert.Equal(new[] { "6", "Tester", "Level 1", "15s" }, new[] { Row(1, "RowPosition"), Row(1, "RowName"), Row(1, "RowLevel"), Row(1, "RowTime") });
+        Assert.Equal(Text("MyResultPowerups"), Row(1, "RowPowerups"));
+        Assert.Equal(Color.red, RowColor(1, "RowShaft"));
+        Assert.Equal(Color.blue, RowColor(1, "RowSides"));
+        Assert.Equal(new[] { "7", "Fay" }, new[] { Row(2, "RowPosition"), Row(2, "RowName") });
+    }
+
+    [Fact]
+    public void UseLifeReplaysTheLostLevelFromItsStart()
+    {
+        StartMatch();
+        string scoreA = null, scoreB = null;
+        EventController.LevelIncreased += () => { scoreA = Text("PlayerAScore"); scoreB = Text("PlayerBScore"); };
+        Score(true, 30);
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "level 1 not won");
+        TestGame.Run(5);
+        LoseLevel();
+
+        TestGame.Click("UseLifeButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
+        Assert.True(GameController.GetBall(0).transform.localPosition.magnitude < 20, "ball not reset");
+        TestGame.Run(0.1f);
+        Assert.Equal(2, GameSave.Lives);
+        Assert.Equal("Level: 2", Text("LevelText"));
+        Assert.Equal(scoreA, Text("PlayerAScore"));
+        Assert.Equal(scoreB, Text("PlayerBScore"));
+        Assert.Equal("16s", Text("NextLevelText"));
+
+        LoseLevel();
+        Assert.Equal("Use Life (2 Left)", Text("LifeText"));
+    }
+
+    [Fact]
+    public void WithoutLivesTheStoreShowsAndTheServerRefusesALife()
+    {
+        StartMatch();
+        LoseLevel();
+        for (int lives = 2; lives >= 0; lives--)
+        {
+            GameController.UseLife();
+            Assert.True(TestGame.RunUntil(() => GameSave.Lives == lives && GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
+        }
+        LoseLevel();
+        Assert.Equal("Store", Text("LifeText"));
+        Assert.False(TestGame.Shown("UseLifeButton"));
+
+        int level = GameController.GetCurrentLevel();
+        string refused = null;
+        EventController.CloudScriptResponse += (f, a) => refused = f == "UseLife" ? a.ToString() : refused;
+        GameController.UseLife();
+        Assert.True(TestGame.RunUntil(() => refused != null, 5), "no answer");
+        Assert.Contains("-1", refused);
+        TestGame.Run(0.5f);
+        Assert.Equal(GameScenes.LOSING, GameController.GetCurrentScene());
+        Assert.Equal(0, GameSave.Lives);
+        Assert.Equal(level, GameController.GetCurrentLevel());
+        Assert.Equal("Store", Text("LifeText"));
+    }
+}

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The social screen, game services, the menu's about/privacy/support/quit, analytics, the
+/// connection-error restart, the example pay menu, and the alert queue.
+/// </summary>
+public class SocialAndServicesTests
+{
+    static string Text(string name)
+    {
+        GameObject go = Engine.Find(name);
+        return go == null ? null : go.GetComponent<Text>().text;
+    }
+
+    /// <summary>
+    /// A new player names themself and starts the first match.
+    /// </summary>
+    static string InGame(string dir = null)
+    {
+        dir = TestGame.Boot(dir);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 10), "no first-time screen");
+        Engine.Type("NameField", "Robin");
+        TestGame.Click("AcceptButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayerAName"), 10), "no match");
+        return dir;
+    }
+
+    /// <summary>
+    /// A returning player: the second start opens the menu.
+    /// </summary>
+    static string AtMenu()
+    {
+        string dir = InGame();
+        TestGame.Run(4);
+        TestGame.Boot(dir);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 10), "no menu");
+        return dir;
+    }
+
+    static string Output(Action action)
+    {
+        TextWriter old = Console.Out;
+        StringWriter sw = new StringWriter();
+        Console.SetOut(sw);
+        try { action(); } finally { Console.SetOut(old); }
+        return sw.ToString();
+    }
+
+    static string FacebookIdOf(string dir, string playFabId)
+    {
+        JObject server = JObject.Parse(File.ReadAllText(Path.Combine(dir, "playfab-server.json")));
+        return (string)server["Players"].First(p => (string)p["PlayFabId"] == playFabId)["FacebookId"];
+    }
+
+    [Fact]
+    public void FacebookLogInLinksAndReloadsLogOutUnlinks()
+    {
+        string dir = AtMenu();
+        int loads = 0;
+        EventController.VoidDelegate counter = () => loads++;
+        EventController.UserLoaded += counter;
+        TestGame.Click("SocialButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("FacebookLoginButton"), 2));
+        TestGame.Click("FacebookLoginButton");
+        Assert.True(TestGame.RunUntil(() => loads == 1, 3), "player data not reloaded");
+        Assert.NotNull(FacebookIdOf(dir, PlayFabClientPlugin.PFID));
+
+        TestGame.Click("FacebookLogoutButton");
+        Assert.True(TestGame.RunUntil(() => FacebookIdOf(dir, PlayFabClientPlugin.PFID) == null, 3), "not unlinked");
+        EventController.UserLoaded -= counter;
+    }
+
+    [Fact]
+    public void GameServicesSignInListAchievementsSignOut()
+    {
+        string dir = InGame();
+        Assert.True(Social.localUser.authenticated);
+        Paddle bottom = Engine.Find("PaddleA").GetComponent<Paddle>();
+        EventController.OnPowerupActivated("Wide", 0, bottom);
+        GameServices.TriggerAchivement("collect3powerups");
+        TestGame.Run(0.5f);
+        string[] stored = JArray.Parse(File.ReadAllText(Path.Combine(dir, "playgames-achievements.json"))).Select(a => (string)a["id"]).ToArray();
+        Assert.Equal(new[] { Definitions.GetAchievement("collectwide").useId }, stored);
+
+        TestGame.Click("PauseButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PauseMenuButton"), 3));
+        TestGame.Click("PauseMenuButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("SocialButton"), 3));
+        TestGame.Click("SocialButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("AchievementsButton"), 2));
+        string list = Output(() => TestGame.Click("AchievementsButton"));
+        Assert.Contains(stored[0] + " unlocked", list);
+
+        TestGame.Click("GameServicesSignoutButton");
+        Assert.False(Social.localUser.authenticated);
+        Assert.DoesNotContain(stored[0], Output(() => TestGame.Click("AchievementsButton")));
+    }
+
+    [Fact]
+    public void MenuAboutPrivacySupportQuit()
+    {
+        AtMenu();
+        TestGame.Click("AboutButton");
+        TestGame.Run(0.2f);
+        Assert.Equal("About", Text("AlertTitle"));
+        Assert.Contains(GameSave.UUID, Text("AlertMessage"));
+        Assert.Contains(Definitions.VersionString, Text("AlertMessage"));
+        TestGame.Click("AlertButton0");
+
+        Assert.Matches(@"\[OpenURL\] https?://\S*privacy", Output(() => TestGame.Click("PrivacyButton")));
+        string mail = Output(() => TestGame.Click("SupportButton"));
+        Assert.Matches(@"\[OpenURL\] mailto:\S+\?subject=\S*" + GameSave.UUID + @"\S*&body=User%20ID%3A%20" + GameSave.UUID, mail);
+        Assert.DoesNotContain(" ", mail.Trim().Substring(10));
+
+        Assert.False(Engine.QuitRequested);
+        TestGame.Click("QuitButton");
+        Assert.True(TestGame.RunUntil(() => Engine.QuitRequested, 2));
+    }
+
+    [Fact]
+    public void AnalyticsRecordLaunchesAndSessions()
+    {
+        string dir = InGame();
+        Engine.SendApplicationPause(true);
+        Engine.SendApplicationPause(false);
+        TestGame.Run(4);
+        TestGame.Boot(dir);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 10));
+
+        string[] log = File.ReadAllLines(Path.Combine(dir, "analytics.log")).Where(l => l.StartsWith("Firebase\t"))
+            .Select(l => l.Substring(9)).Where(l => !l.StartsWith("first_game_load")).ToArray();
+        Assert.Equal(10, log.Length);
+        Assert.StartsWith("first_launch\t{\"date\":", log[0]);
+        Assert.Equal(new[] { "launch\t{\"launches\":1}", "session_start\t{\"launches\":1}", "day_0\t{\"launches\":1}" }, log.Skip(1).Take(3));
+        Assert.StartsWith("session_end\t{\"launches\":1,\"length_seconds\":", log[4]);
+        Assert.Equal("session_start\t{\"launches\":1}", log[5]);
+        Assert.StartsWith("session_end\t{\"launches\":1,", log[6]);
+        Assert.Equal(new[] { "launch\t{\"launches\":2}", "session_start\t{\"launches\":2}", "day_0\t{\"launches\":2}" }, log.Skip(7));
+    }
+
+    [Fact]
+    public void UnreachableServerOffersRestartUntilItAnswers()
+    {
+        InGame();
+        Environment.SetEnvironmentVariable("PLAYFAB_UNREACHABLE", "1");
+        Engine.SendApplicationPause(true);
+        Engine.SendApplicationPause(false);
+        Assert.True(TestGame.RunUntil(() => Text("AlertTitle") == "Connection Error", 5), "no alert during play");
+        Assert.Equal("Restart", Text("AlertButton0"));
+        GameObject alert = Engine.Find("AlertTitle"), game = Engine.Find("GameController");
+        TestGame.Click("AlertButton0");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("LoadingProgress"), 2), "no reload");
+        Assert.True(alert == null && game == null, "objects left by the reset");
+
+        // The loading step can't log in either: the same alert, and its restart loads again.
+        Assert.True(TestGame.RunUntil(() => Text("AlertTitle") == "Connection Error", 5), "no alert while loading");
+        Environment.SetEnvironmentVariable("PLAYFAB_UNREACHABLE", null);
+        TestGame.Click("AlertButton0");
+        TestGame.Run(0.1f);
+        Assert.False(TestGame.Shown("AlertTitle"));
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("GameController"), 10), "game not loaded");
+    }
+
+    [Fact]
+    public void ExamplePayMenuAnswersUnpaid()
+    {
+        TestGame.Boot();
+        TestGame.Run(0.5f);
+        new GameObject("Pay").AddComponent(typeof(GameController).Assembly.GetType("Facebook.Unity.Example.Pay"));
+        Engine.Step();
+        Assert.True(Engine.Type("Product", "http://example.org/product.html"));
+        Assert.True(Engine.Click("Call Pay"));
+        TestGame.Run(0.2f);
+        Assert.Contains(Engine.Show(), l => l.StartsWith("GUI    Label Result: ") && l.Contains("Cancelled"));
+    }
+
+    [Fact]
+    public void AlertQueueRules()
+    {
+        TestGame.Boot();
+        TestGame.Run(0.2f);
+        List<string> closed = new List<string>();
+        Action<string, int> onClose = (id, i) => closed.Add(id + i);
+        AlertPop.Show("a", "First", "one", new[] { "A0", "A1", "A2" }, onClose);
+        AlertPop.Show("b", "Second", "two", new[] { "B0", "B1" }, onClose);
+        TestGame.Run(0.1f);
+        Assert.Equal("First", Text("AlertTitle"));
+
+        AlertPop.Show("p", "Urgent", "now", new[] { "P0" }, onClose, true);
+        TestGame.Run(0.1f);
+        Assert.Equal("Urgent", Text("AlertTitle"));
+        Assert.False(TestGame.Shown("AlertButton1"));
+        TestGame.Click("AlertButton0");
+        Assert.Equal("First", Text("AlertTitle"));
+        Assert.Equal("A2", Text("AlertButton2"));
+        TestGame.Click("AlertButton2");
+        Assert.Equal("Second", Text("AlertTitle"));
+        Assert.False(TestGame.Shown("AlertButton2"));
+        TestGame.Click("AlertButton1");
+        Assert.False(TestGame.Shown("AlertTitle"));
+        Assert.Equal(new[] { "p0", "a2", "b1" }, closed);
+    }
+}
