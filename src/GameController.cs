@@ -414,7 +414,7 @@ public class GameController : MonoBehaviour
 
     /// <summary>
     /// Level duration in seconds grows by 2 per level and is capped at 150. Example: level 1 gives
-    /// 15, level 68 and above give 150.
+    /// 15, level 69 and above give 150.
     /// </summary>
     public static float GetNextLevelForLevel(int level)
     {

@@ -207,7 +207,7 @@ public class Paddle : MonoBehaviour {
 					{
 						// Remaining time of the existing entry, e.g. duration 10 started 4 seconds
 						// ago leaves 6.
-						float rem = PowerUp_Duration[pi] - (Time.time - PowerUp_StartedAt[pi]);
+						float rem = PowerUp_Duration[pi] - (GameController.GetTime() - PowerUp_StartedAt[pi]);
 						
 						if(rem >= pdef.time)
 						{

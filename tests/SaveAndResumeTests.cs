@@ -42,9 +42,9 @@ public class SaveAndResumeTests
     }
 
     // The player's record on the stand-in server (its data file).
-    static JObject Server(string dataPath)
+    static JObject Server(string dataPath, JObject state = null)
     {
-        JObject state = JObject.Parse(File.ReadAllText(Path.Combine(dataPath, "playfab-server.json")));
+        state = state ?? JObject.Parse(File.ReadAllText(Path.Combine(dataPath, "playfab-server.json")));
         return (JObject)state["Players"].First(p => (string)p["PlayFabId"] == GameSave.UUID);
     }
 
@@ -118,6 +118,21 @@ public class SaveAndResumeTests
         Assert.Equal(match, Match());
         Assert.InRange(Countdown(), countdown - 1, countdown + 1);
         Assert.True(TestGame.Shown("Ball"));
+
+        // Saved at 40 s in level 3, after levels of 15 and 17 s: 11 s are left.
+        string file = Path.Combine(data, "playfab-server.json");
+        JObject state = JObject.Parse(File.ReadAllText(file));
+        JObject game = JObject.Parse(Saved(data, "currentGame"));
+        game["gameLevel"] = 3;
+        game["gameTime"] = 40;
+        Server(data, state)["Data"]["currentGame"]["Value"] = game.ToString();
+        File.WriteAllText(file, state.ToString());
+        TestGame.Boot(data);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayButton"), 10), "no menu after restart");
+        GoTo("PlayButton", "PauseButton");
+        Engine.Step();
+        Assert.Equal("Level: 3", Text("LevelText"));
+        Assert.InRange(Countdown(), 10, 11);
     }
 
     // Queue tests run on the menu, with the match put aside and the start's own saves sent.
