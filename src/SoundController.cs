@@ -154,36 +154,26 @@ public class SoundController : MonoBehaviour
 
     public static SoundSource PlayEffect(string id, float volume = 1, float pan = 0, float pitch = 1)
     {
-        if (s_instance == null)
-            return null;
-
-        SoundInfo info = s_instance.GetEffectInfo(id);
-        if (info == null)
-            return null;
-
-        SoundSource source = s_instance.GetSource(info);
-        if (source == null)
-            return null;
-
-        source.Play(info, volume * Definitions.Settings.SoundVolume, pan, pitch);
+        SoundInfo info;
+        SoundSource source = GetEffectSource(id, out info);
+        if (source != null)
+            source.Play(info, volume * Definitions.Settings.SoundVolume, pan, pitch);
         return source;
     }
 
     public static SoundSource PlayEffect(string id, Vector3 position, GameObject listener, bool keepUpdated = false, float volume = 1, float pan = 0, float pitch = 1)
     {
-        if (s_instance == null)
-            return null;
-
-        SoundInfo info = s_instance.GetEffectInfo(id);
-        if (info == null)
-            return null;
-
-        SoundSource source = s_instance.GetSource(info);
-        if (source == null)
-            return null;
-
-        source.Play(info, position, listener, keepUpdated, volume * Definitions.Settings.SoundVolume, pan, pitch);
+        SoundInfo info;
+        SoundSource source = GetEffectSource(id, out info);
+        if (source != null)
+            source.Play(info, position, listener, keepUpdated, volume * Definitions.Settings.SoundVolume, pan, pitch);
         return source;
+    }
+
+    static SoundSource GetEffectSource(string id, out SoundInfo info)
+    {
+        info = s_instance == null ? null : s_instance.GetEffectInfo(id);
+        return info == null ? null : s_instance.GetSource(info);
     }
 
     /// <summary>
