@@ -15,6 +15,11 @@ public class LosingTests
         Engine.Type("NameField", "Tester");
         TestGame.Click("AcceptButton");
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 30), "match never started");
+        // No power-up spawns: a caught one would change the rank the rows are read around.
+        foreach (PowerupDefinition def in Definitions.Powerups)
+        {
+            def.minLevel = 99;
+        }
         return data;
     }
 
@@ -26,10 +31,12 @@ public class LosingTests
         }
     }
 
-    // Trails the running level and waits for the losing screen with its rows loaded.
+    // Trails the running level by 30, whatever the served balls scored, and waits for the losing
+    // screen with its rows loaded.
     static void LoseLevel()
     {
-        Score(false, 30);
+        GameController.GameSerializable match = GameController.GetGameSerializable();
+        Score(false, match.pa_score - match.pb_score + 30);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.LOSING && !TestGame.Shown("LeaderboardLoading"), 40), "no losing screen");
     }
 

@@ -52,6 +52,11 @@ public class MatchTests
     {
         string dir = StartMatch(true);
         Assert.False(TestGame.Shown("AdPopMessage"));
+        // No power-up spawns, so only the scripted ones are caught.
+        foreach (PowerupDefinition def in Definitions.Powerups)
+        {
+            def.minLevel = 99;
+        }
         TestGame.Run(0.5f);
         Assert.Equal("Level: 1", Text("LevelText"));
         Assert.Equal("Tester", Text("PlayerAName"));
@@ -149,7 +154,7 @@ public class MatchTests
         EventController.OnTutorialDismissed("t");
         TestGame.Run(0.5f);
         Assert.False(GameController.IsPaused());
-        Assert.Equal(held + 0.5f, GameController.GetTime(), 1);
+        Assert.Equal(held + 0.5f, GameController.GetTime(), 0.05);
 
         // A dismissal without a showing is ignored, so the next showing still pauses.
         EventController.OnAlertPopDismissed("b", 0);

@@ -18,6 +18,15 @@ public class PowerupTests
         Engine.Type("NameField", "Tester");
         TestGame.Click("AcceptButton");
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && GameController.GetWorldBounds().size.x > 0, 30), "match never started");
+        if (!tutorials)
+        {
+            // The clock runs once the opponent is loaded; no power-up spawns unless a test lets it.
+            Assert.True(TestGame.RunUntil(() => !GameController.IsPaused(), 30), "match never unpaused");
+            foreach (PowerupDefinition def in Definitions.Powerups)
+            {
+                def.minLevel = 99;
+            }
+        }
     }
 
     static void DismissTutorials()
@@ -61,6 +70,7 @@ public class PowerupTests
         Paddle a = GameController.GetPlayerA();
         GameController.GetBall(0).transform.position = new Vector3(a.transform.position.x, 100, 0);
         Spawn();
+        Definitions.GetPowerup("Wide").minLevel = 99;
         BasePowerup pickup = Engine.Find("Wide_00").GetComponent<BasePowerup>();
         Assert.NotNull(pickup.GetComponentInChildren<ParticleSystem>());
         Assert.True(TestGame.Shown("TutorialMessage") && GameController.IsPaused(), "no power-up tutorial");
@@ -163,10 +173,6 @@ public class PowerupTests
     public void SpawnChoosesByWeightFromReachedLevelsAndPoolOfFive()
     {
         StartMatch();
-        foreach (PowerupDefinition def in Definitions.Powerups)
-        {
-            def.minLevel = 99;
-        }
         Definitions.GetPowerup("Wide").minLevel = 1;
         Definitions.GetPowerup("Wide").spawnWeight = 3;
         Definitions.GetPowerup("Short").minLevel = 0;

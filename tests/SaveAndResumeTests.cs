@@ -18,6 +18,9 @@ public class SaveAndResumeTests
         Engine.Type("NameField", "Alice");
         TestGame.Click("AcceptButton");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("PauseButton"), 5), "no match");
+        // Both edges guarded: the match runs on through a screen's fade, and a point there would change it.
+        EventController.OnPowerupActivated("Guard", 60, GameController.GetPlayerA());
+        EventController.OnPowerupActivated("Guard", 60, GameController.GetPlayerB());
         return dataPath;
     }
 
@@ -68,15 +71,15 @@ public class SaveAndResumeTests
         Vector3 ball = GameController.GetBall(0).transform.position;
         Assert.True(TestGame.RunUntil(() => Saved(data, "currentGame") != null, 0.1f), "match not sent at once");
         GameController.GameSerializable saved = PlayFab.SimpleJson.DeserializeObject<GameController.GameSerializable>(Saved(data, "currentGame"));
-        Assert.Equal(time, saved.gameTime, 2);
+        Assert.Equal(time, saved.gameTime, 0.005);
         Assert.Single(saved.ball_x);
         TestGame.Run(5);
-        Assert.Equal(time, GameController.GetTime(), 2);
+        Assert.Equal(time, GameController.GetTime(), 0.005);
 
         GoTo("ResumeButton", "PauseButton");
         Assert.Equal(match, Match());
         Assert.Equal(ball, GameController.GetBall(0).transform.position);
-        Assert.Equal(time, GameController.GetTime(), 1);
+        Assert.Equal(time, GameController.GetTime(), 0.05);
         Play(1);
         Assert.True(GameController.GetTime() > time + 0.5f, "clock not running again");
     }
@@ -92,11 +95,11 @@ public class SaveAndResumeTests
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 2), "no menu");
         float time = GameController.GetTime();
         TestGame.Run(5);
-        Assert.Equal(time, GameController.GetTime(), 2);
+        Assert.Equal(time, GameController.GetTime(), 0.005);
 
         GoTo("PlayButton", "PauseButton");
         Assert.Equal(match, Match());
-        Assert.Equal(time, GameController.GetTime(), 1);
+        Assert.Equal(time, GameController.GetTime(), 0.05);
     }
 
     [Fact]
