@@ -17,10 +17,6 @@ public class FirstLaunchTests
         return dataPath;
     }
 
-    static string Text(string name)
-    {
-        return Engine.Find(name).GetComponent<Text>().text;
-    }
 
     // The server's "player" value (with its public flag) that holds this name, or null.
     static JToken ServerPlayer(string dataPath, string name)
@@ -48,7 +44,7 @@ public class FirstLaunchTests
 
         Assert.True(TestGame.RunUntil(InGame, 10), "no match");
         Assert.Equal("Sammy", GameSave.Player);
-        Assert.Equal("Sammy", Text("PlayerAName"));
+        Assert.Equal("Sammy", TestGame.Text("PlayerAName"));
         Assert.True(TestGame.RunUntil(() => ServerPlayer(data, "Sammy") != null, 10), "name not saved on the server");
         Assert.True((bool)ServerPlayer(data, "Sammy")["Public"]);
     }
@@ -58,17 +54,17 @@ public class FirstLaunchTests
     {
         BootToFirstTime(null, "Robin");
         TestGame.Click("FacebookButton");
-        Assert.Equal("Logging in", Text("AdPopMessage"));
+        Assert.Equal("Logging in", TestGame.Text("AdPopMessage"));
         Assert.True(TestGame.RunUntil(InGame, 10), "no match after Facebook sign-in");
         Assert.Equal("Robin", GameSave.Player);
-        Assert.Equal("Robin", Text("PlayerAName"));
+        Assert.Equal("Robin", TestGame.Text("PlayerAName"));
 
         // A rejected name (an empty one takes the same branch): back to typing a name.
         BootToFirstTime(null, "Turd");
         TestGame.Click("FacebookButton");
         Assert.True(TestGame.RunUntil(() => !TestGame.Shown("FacebookButton"), 5), "Facebook button still shown");
         TestGame.Run(1);
-        Assert.Equal("Please enter a user name to play!", Text("WelcomeText"));
+        Assert.Equal("Please enter a user name to play!", TestGame.Text("WelcomeText"));
         Assert.False(TestGame.Shown("AdPopMessage"));
         Assert.Equal(GameScenes.FIRSTTIME, GameController.GetCurrentScene());
         Assert.True(string.IsNullOrEmpty(GameSave.Player));
@@ -116,7 +112,7 @@ public class FirstLaunchTests
         Engine.Type("NameField", "Boob");
         first.AcceptButton();
         TestGame.Run(0.1f);
-        Assert.Equal("Bad Name!", Text("AlertTitle"));
+        Assert.Equal("Bad Name!", TestGame.Text("AlertTitle"));
         Assert.Equal("", Engine.Find("NameField").GetComponent<InputField>().text);
         Assert.Equal(GameScenes.FIRSTTIME, GameController.GetCurrentScene());
         Assert.True(string.IsNullOrEmpty(GameSave.Player));

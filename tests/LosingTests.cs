@@ -40,11 +40,6 @@ public class LosingTests
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.LOSING && !TestGame.Shown("LeaderboardLoading"), 40), "no losing screen");
     }
 
-    static string Text(string name)
-    {
-        GameObject go = Engine.Find(name);
-        return go == null ? null : go.GetComponent<Text>().text;
-    }
 
     static string Row(int i, string part)
     {
@@ -65,17 +60,17 @@ public class LosingTests
         Score(true, 30);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "level 1 not won");
         Score(false, 60);
-        Assert.True(TestGame.RunUntil(() => Text("AdPopMessage") == "Setting up some stuff", 20), "no pop-up at level end");
+        Assert.True(TestGame.RunUntil(() => TestGame.Text("AdPopMessage") == "Setting up some stuff", 20), "no pop-up at level end");
         Assert.Equal(GameScenes.GAME, GameController.GetCurrentScene());
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.LOSING, 5), "no losing screen");
         Assert.False(TestGame.Shown("AdPopMessage"));
 
         Assert.Equal(2, sent.level);
         Assert.Equal(GameController.GetRankForGame(2, 0, sent.powerups, sent.time, 0), sent.rank);
-        Assert.Equal("Tester", Text("MyResultName"));
-        Assert.Equal("Level 2", Text("MyResultLevel"));
-        Assert.Equal("32s", Text("MyResultTime"));
-        Assert.Equal("Use Life (3 Left)", Text("LifeText"));
+        Assert.Equal("Tester", TestGame.Text("MyResultName"));
+        Assert.Equal("Level 2", TestGame.Text("MyResultLevel"));
+        Assert.Equal("32s", TestGame.Text("MyResultTime"));
+        Assert.Equal("Use Life (3 Left)", TestGame.Text("LifeText"));
         Assert.True(TestGame.Shown("UseLifeButton"));
 
         // The menu resets the match, also as the saved match a restart resumes.
@@ -85,7 +80,7 @@ public class LosingTests
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 10), "no new match");
         TestGame.Run(1);
         Assert.Equal(1, GameController.GetCurrentLevel());
-        Assert.Equal("Score: 0", Text("PlayerAScore"));
+        Assert.Equal("Score: 0", TestGame.Text("PlayerAScore"));
         Assert.True(GameController.GetTime() < 2, "clock not restarted");
         TestGame.Run(4);
         TestGame.Boot(data);
@@ -109,7 +104,7 @@ public class LosingTests
         Assert.Equal(new Color(0.3f, 0.3f, 1, 1), RowColor(0, "RowSides"));
         // The player's own row: saved without colours, read back as the default red and blue.
         Assert.Equal(new[] { "6", "Tester", "Level 1", "15s" }, new[] { Row(1, "RowPosition"), Row(1, "RowName"), Row(1, "RowLevel"), Row(1, "RowTime") });
-        Assert.Equal(Text("MyResultPowerups"), Row(1, "RowPowerups"));
+        Assert.Equal(TestGame.Text("MyResultPowerups"), Row(1, "RowPowerups"));
         Assert.Equal(Color.red, RowColor(1, "RowShaft"));
         Assert.Equal(Color.blue, RowColor(1, "RowSides"));
         Assert.Equal(new[] { "7", "Fay" }, new[] { Row(2, "RowPosition"), Row(2, "RowName") });
@@ -120,7 +115,7 @@ public class LosingTests
     {
         StartMatch();
         string scoreA = null, scoreB = null;
-        EventController.LevelIncreased += () => { scoreA = Text("PlayerAScore"); scoreB = Text("PlayerBScore"); };
+        EventController.LevelIncreased += () => { scoreA = TestGame.Text("PlayerAScore"); scoreB = TestGame.Text("PlayerBScore"); };
         Score(true, 30);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "level 1 not won");
         TestGame.Run(5);
@@ -131,13 +126,13 @@ public class LosingTests
         Assert.True(GameController.GetBall(0).transform.localPosition.magnitude < 20, "ball not reset");
         TestGame.Run(0.1f);
         Assert.Equal(2, GameSave.Lives);
-        Assert.Equal("Level: 2", Text("LevelText"));
-        Assert.Equal(scoreA, Text("PlayerAScore"));
-        Assert.Equal(scoreB, Text("PlayerBScore"));
-        Assert.Equal("16s", Text("NextLevelText"));
+        Assert.Equal("Level: 2", TestGame.Text("LevelText"));
+        Assert.Equal(scoreA, TestGame.Text("PlayerAScore"));
+        Assert.Equal(scoreB, TestGame.Text("PlayerBScore"));
+        Assert.Equal("16s", TestGame.Text("NextLevelText"));
 
         LoseLevel();
-        Assert.Equal("Use Life (2 Left)", Text("LifeText"));
+        Assert.Equal("Use Life (2 Left)", TestGame.Text("LifeText"));
     }
 
     [Fact]
@@ -151,7 +146,7 @@ public class LosingTests
             Assert.True(TestGame.RunUntil(() => GameSave.Lives == lives && GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
         }
         LoseLevel();
-        Assert.Equal("Store", Text("LifeText"));
+        Assert.Equal("Store", TestGame.Text("LifeText"));
         Assert.False(TestGame.Shown("UseLifeButton"));
 
         int level = GameController.GetCurrentLevel();
@@ -164,6 +159,6 @@ public class LosingTests
         Assert.Equal(GameScenes.LOSING, GameController.GetCurrentScene());
         Assert.Equal(0, GameSave.Lives);
         Assert.Equal(level, GameController.GetCurrentLevel());
-        Assert.Equal("Store", Text("LifeText"));
+        Assert.Equal("Store", TestGame.Text("LifeText"));
     }
 }

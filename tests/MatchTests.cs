@@ -20,17 +20,13 @@ public class MatchTests
         if (watchLoading)
         {
             // The opponent loads behind a pop-up with the clock held.
-            Assert.True(TestGame.RunUntil(() => TestGame.Shown("AdPopMessage") && Text("AdPopMessage") == "Setting up some stuff...", 10), "no loading pop-up");
+            Assert.True(TestGame.RunUntil(() => TestGame.Shown("AdPopMessage") && TestGame.Text("AdPopMessage") == "Setting up some stuff...", 10), "no loading pop-up");
             Assert.True(GameController.IsPaused());
         }
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 30), "match never started");
         return dir;
     }
 
-    static string Text(string name)
-    {
-        return Engine.Find(name).GetComponent<Text>().text;
-    }
 
     static FieldInfo Field(string name)
     {
@@ -58,10 +54,10 @@ public class MatchTests
             def.minLevel = 99;
         }
         TestGame.Run(0.5f);
-        Assert.Equal("Level: 1", Text("LevelText"));
-        Assert.Equal("Tester", Text("PlayerAName"));
-        Assert.NotEqual("", Text("PlayerBName"));
-        Assert.NotEqual("Tester", Text("PlayerBName"));
+        Assert.Equal("Level: 1", TestGame.Text("LevelText"));
+        Assert.Equal("Tester", TestGame.Text("PlayerAName"));
+        Assert.NotEqual("", TestGame.Text("PlayerBName"));
+        Assert.NotEqual("Tester", TestGame.Text("PlayerBName"));
 
         // Both edges guarded, so only the scripted points count.
         EventController.OnPowerupActivated("Guard", 60, GameController.GetPlayerB());
@@ -73,16 +69,16 @@ public class MatchTests
         EventController.OnPlayerBScore();
         EventController.OnPlayerAScore();
         TestGame.Run(0.1f);
-        Assert.Equal("Score: 1", Text("PlayerAScore"));
+        Assert.Equal("Score: 1", TestGame.Text("PlayerAScore"));
         Assert.False(TestGame.Shown("WarningPoints"));
 
         Assert.True(TestGame.RunUntil(() => Get("nextEntry") != null, 5), "next opponent not fetched ahead");
         LeaderboardEntry next = (LeaderboardEntry)Get("nextEntry");
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "tied level 1 not passed");
-        Assert.Equal("Level: 2", Text("LevelText"));
-        Assert.Equal("17s", Text("NextLevelText"));
-        Assert.Equal("Total: 15s", Text("TotalTimeText"));
-        Assert.Equal(next.player, Text("PlayerBName"));
+        Assert.Equal("Level: 2", TestGame.Text("LevelText"));
+        Assert.Equal("17s", TestGame.Text("NextLevelText"));
+        Assert.Equal("Total: 15s", TestGame.Text("TotalTimeText"));
+        Assert.Equal(next.player, TestGame.Text("PlayerBName"));
         Assert.Equal(2, GameSave.MaxLevel);
         Assert.Equal(5, GameSave.TotalPowerups);
         Assert.Equal(15, GameSave.TotalTime, 3);
@@ -174,7 +170,7 @@ public class MatchTests
         ball.SetPositionNormalized(new Vector2(0.1f, 0.03f));
         ball.SetVelocity(Vector2.down);
         Assert.True(TestGame.RunUntil(() => scoredB == 1, 2), "bottom edge did not score");
-        Assert.Equal("Score: 1", Text("PlayerBScore"));
+        Assert.Equal("Score: 1", TestGame.Text("PlayerBScore"));
         Assert.True(TestGame.Shown("WarningPoints"));
 
         EventController.OnPowerupActivated("Guard", 30, GameController.GetPlayerA());

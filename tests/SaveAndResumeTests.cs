@@ -35,13 +35,12 @@ public class SaveAndResumeTests
         }
     }
 
-    static string Text(string name) { return Engine.Find(name).GetComponent<Text>().text; }
 
-    static int Countdown() { return int.Parse(Text("NextLevelText").TrimEnd('s')); }
+    static int Countdown() { return int.Parse(TestGame.Text("NextLevelText").TrimEnd('s')); }
 
     static string[] Match()
     {
-        return new[] { Text("LevelText"), Text("PlayerAScore"), Text("PlayerBScore"), Text("PlayerBName") };
+        return new[] { TestGame.Text("LevelText"), TestGame.Text("PlayerAScore"), TestGame.Text("PlayerBScore"), TestGame.Text("PlayerBName") };
     }
 
     // The player's record on the stand-in server (its data file).
@@ -134,7 +133,7 @@ public class SaveAndResumeTests
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayButton"), 10), "no menu after restart");
         GoTo("PlayButton", "PauseButton");
         Engine.Step();
-        Assert.Equal("Level: 3", Text("LevelText"));
+        Assert.Equal("Level: 3", TestGame.Text("LevelText"));
         Assert.InRange(Countdown(), 10, 11);
     }
 

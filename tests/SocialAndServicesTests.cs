@@ -13,11 +13,6 @@ using Xunit;
 /// </summary>
 public class SocialAndServicesTests
 {
-    static string Text(string name)
-    {
-        GameObject go = Engine.Find(name);
-        return go == null ? null : go.GetComponent<Text>().text;
-    }
 
     /// <summary>
     /// A new player names themself and starts the first match.
@@ -109,9 +104,9 @@ public class SocialAndServicesTests
         AtMenu();
         TestGame.Click("AboutButton");
         TestGame.Run(0.2f);
-        Assert.Equal("About", Text("AlertTitle"));
-        Assert.Contains(GameSave.UUID, Text("AlertMessage"));
-        Assert.Contains(Definitions.VersionString, Text("AlertMessage"));
+        Assert.Equal("About", TestGame.Text("AlertTitle"));
+        Assert.Contains(GameSave.UUID, TestGame.Text("AlertMessage"));
+        Assert.Contains(Definitions.VersionString, TestGame.Text("AlertMessage"));
         TestGame.Click("AlertButton0");
 
         Assert.Matches(@"\[OpenURL\] https?://\S*privacy", Output(() => TestGame.Click("PrivacyButton")));
@@ -152,15 +147,15 @@ public class SocialAndServicesTests
         Environment.SetEnvironmentVariable("PLAYFAB_UNREACHABLE", "1");
         Engine.SendApplicationPause(true);
         Engine.SendApplicationPause(false);
-        Assert.True(TestGame.RunUntil(() => Text("AlertTitle") == "Connection Error", 5), "no alert during play");
-        Assert.Equal("Restart", Text("AlertButton0"));
+        Assert.True(TestGame.RunUntil(() => TestGame.Text("AlertTitle") == "Connection Error", 5), "no alert during play");
+        Assert.Equal("Restart", TestGame.Text("AlertButton0"));
         GameObject alert = Engine.Find("AlertTitle"), game = Engine.Find("GameController");
         TestGame.Click("AlertButton0");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("LoadingProgress"), 2), "no reload");
         Assert.True(alert == null && game == null, "objects left by the reset");
 
         // The loading step can't log in either: the same alert, and its restart loads again.
-        Assert.True(TestGame.RunUntil(() => Text("AlertTitle") == "Connection Error", 5), "no alert while loading");
+        Assert.True(TestGame.RunUntil(() => TestGame.Text("AlertTitle") == "Connection Error", 5), "no alert while loading");
         Environment.SetEnvironmentVariable("PLAYFAB_UNREACHABLE", null);
         TestGame.Click("AlertButton0");
         TestGame.Run(0.1f);
@@ -191,17 +186,17 @@ public class SocialAndServicesTests
         AlertPop.Show("a", "First", "one", new[] { "A0", "A1", "A2" }, onClose);
         AlertPop.Show("b", "Second", "two", new[] { "B0", "B1" }, onClose);
         TestGame.Run(0.1f);
-        Assert.Equal("First", Text("AlertTitle"));
+        Assert.Equal("First", TestGame.Text("AlertTitle"));
 
         AlertPop.Show("p", "Urgent", "now", new[] { "P0" }, onClose, true);
         TestGame.Run(0.1f);
-        Assert.Equal("Urgent", Text("AlertTitle"));
+        Assert.Equal("Urgent", TestGame.Text("AlertTitle"));
         Assert.False(TestGame.Shown("AlertButton1"));
         TestGame.Click("AlertButton0");
-        Assert.Equal("First", Text("AlertTitle"));
-        Assert.Equal("A2", Text("AlertButton2"));
+        Assert.Equal("First", TestGame.Text("AlertTitle"));
+        Assert.Equal("A2", TestGame.Text("AlertButton2"));
         TestGame.Click("AlertButton2");
-        Assert.Equal("Second", Text("AlertTitle"));
+        Assert.Equal("Second", TestGame.Text("AlertTitle"));
         Assert.False(TestGame.Shown("AlertButton2"));
         TestGame.Click("AlertButton1");
         Assert.False(TestGame.Shown("AlertTitle"));

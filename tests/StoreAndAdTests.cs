@@ -14,10 +14,6 @@ public class StoreAndAdTests
 {
     const string RV = "rewarded video";
 
-    static string Text(string name)
-    {
-        return Engine.Find(name).GetComponent<Text>().text;
-    }
 
     static string ToMenu()
     {
@@ -40,11 +36,11 @@ public class StoreAndAdTests
         string data = ToMenu();
         TestGame.Click("StoreButton");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("Buy_lives_30"), 5), "no life packs");
-        Assert.Equal("5 Lives - USD 0.99", Text("Buy_lives_5"));
+        Assert.Equal("5 Lives - USD 0.99", TestGame.Text("Buy_lives_5"));
         int lives = GameSave.Lives;
 
         TestGame.Click("Buy_lives_5");
-        Assert.True(TestGame.RunUntil(() => Text("StoreResult").StartsWith("Purchase failed"), 5), Text("StoreResult"));
+        Assert.True(TestGame.RunUntil(() => TestGame.Text("StoreResult").StartsWith("Purchase failed"), 5), TestGame.Text("StoreResult"));
         Assert.Empty(GameSave.IAPs);
         Assert.Equal(lives, GameSave.Lives);
 
@@ -54,7 +50,7 @@ public class StoreAndAdTests
         for (int i = 1; i <= 2; i++)
         {
             TestGame.Click("Buy_lives_5");
-            Assert.True(TestGame.RunUntil(() => Text("StoreResult") == "5 Lives purchased!", 5), Text("StoreResult"));
+            Assert.True(TestGame.RunUntil(() => TestGame.Text("StoreResult") == "5 Lives purchased!", 5), TestGame.Text("StoreResult"));
             Assert.Equal(Enumerable.Repeat("lives_5", i), GameSave.IAPs);
             Assert.Equal(1, conversions());
         }
@@ -71,15 +67,15 @@ public class StoreAndAdTests
         TestGame.Run(0.5f);
         TestGame.Click("PlayButton");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("WatchAdButton"), 120), "never lost");
-        Assert.Equal("Use Life (3 Left)", Text("LifeText"));
+        Assert.Equal("Use Life (3 Left)", TestGame.Text("LifeText"));
 
         TestGame.Click("WatchAdButton");
-        Assert.True(TestGame.RunUntil(() => Text("LifeText") == "Use Life (4 Left)", 5), Text("LifeText"));
+        Assert.True(TestGame.RunUntil(() => TestGame.Text("LifeText") == "Use Life (4 Left)", 5), TestGame.Text("LifeText"));
         Assert.Contains("\"lf\": 4", File.ReadAllText(Path.Combine(data, "playfab-server.json")));
 
         TestGame.Click("WatchAdButton");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("AlertMessage"), 5), "no refusal");
-        Assert.Contains("seconds to pass to play", Text("AlertMessage"));
+        Assert.Contains("seconds to pass to play", TestGame.Text("AlertMessage"));
         TestGame.Run(1);
         Assert.Equal(4, GameSave.Lives);
     }

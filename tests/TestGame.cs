@@ -43,6 +43,12 @@ static class TestGame
         Assert.True(Engine.Click(name), "no active button " + name);
     }
 
+    public static string Text(string name)
+    {
+        GameObject go = Engine.Find(name);
+        return go == null ? null : go.GetComponent<UnityEngine.UI.Text>().text;
+    }
+
     public static bool Shown(string name)
     {
         return Engine.Find(name) != null;
