@@ -8,11 +8,7 @@ public class BallTests
 {
     static void StartMatch()
     {
-        TestGame.Boot();
-        Definitions.Settings.Tutorial = false;
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
-        Engine.Type("NameField", "Tester");
-        TestGame.Click("AcceptButton");
+        TestGame.NamePlayer("Tester", false);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 30), "match never started");
     }
 

@@ -9,11 +9,7 @@ public class LosingTests
 {
     static string StartMatch()
     {
-        string data = TestGame.Boot();
-        Definitions.Settings.Tutorial = false;
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
-        Engine.Type("NameField", "Tester");
-        TestGame.Click("AcceptButton");
+        string data = TestGame.NamePlayer("Tester", false);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && !GameController.IsPaused(), 30), "match never started");
         // No power-up spawns: a caught one would change the rank the rows are read around.
         foreach (PowerupDefinition def in Definitions.Powerups)

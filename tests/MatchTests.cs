@@ -12,11 +12,7 @@ public class MatchTests
 {
     static string StartMatch(bool watchLoading = false)
     {
-        string dir = TestGame.Boot();
-        Definitions.Settings.Tutorial = false;
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
-        Engine.Type("NameField", "Tester");
-        TestGame.Click("AcceptButton");
+        string dir = TestGame.NamePlayer("Tester", false);
         if (watchLoading)
         {
             // The opponent loads behind a pop-up with the clock held.

@@ -11,11 +11,7 @@ public class OptionsAndMusicTests
     /// <summary>A first start with a name, then a restart, which opens at the menu.</summary>
     static string ToMenu()
     {
-        string data = TestGame.Boot();
-        Definitions.Settings.Tutorial = false;
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
-        Engine.Type("NameField", "Tester");
-        TestGame.Click("AcceptButton");
+        string data = TestGame.NamePlayer("Tester", false);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 30), "no match");
         TestGame.Run(3);
         TestGame.Boot(data);

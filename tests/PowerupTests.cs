@@ -12,11 +12,7 @@ public class PowerupTests
 {
     static void StartMatch(bool tutorials = false)
     {
-        TestGame.Boot();
-        Definitions.Settings.Tutorial = tutorials;
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 30), "no name screen");
-        Engine.Type("NameField", "Tester");
-        TestGame.Click("AcceptButton");
+        TestGame.NamePlayer("Tester", tutorials);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME && GameController.GetWorldBounds().size.x > 0, 30), "match never started");
         if (!tutorials)
         {

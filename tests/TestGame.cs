@@ -20,6 +20,20 @@ static class TestGame
         return dataPath;
     }
 
+    /// <summary>
+    /// Boots with a fresh data folder, turns tutorials on or off, and names the new player on the
+    /// first-time screen.
+    /// </summary>
+    public static string NamePlayer(string name, bool tutorials)
+    {
+        string dataPath = Boot();
+        Definitions.Settings.Tutorial = tutorials;
+        Assert.True(RunUntil(() => Shown("NameField"), 30), "no first-time screen");
+        Engine.Type("NameField", name);
+        Click("AcceptButton");
+        return dataPath;
+    }
+
     public static void Run(float seconds)
     {
         Engine.Run(seconds);
