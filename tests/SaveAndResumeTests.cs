@@ -11,12 +11,9 @@ using Xunit;
 /// </summary>
 public class SaveAndResumeTests
 {
-    static string StartMatch(string dataPath = null)
+    static string StartMatch()
     {
-        dataPath = TestGame.Boot(dataPath);
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 10), "no first-time screen");
-        Engine.Type("NameField", "Alice");
-        TestGame.Click("AcceptButton");
+        string dataPath = TestGame.NamePlayer("Alice", true);
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("PauseButton"), 5), "no match");
         // Both edges guarded: the match runs on through a screen's fade, and a point there would change it.
         EventController.OnPowerupActivated("Guard", 60, GameController.GetPlayerA());

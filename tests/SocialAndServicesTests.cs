@@ -17,12 +17,9 @@ public class SocialAndServicesTests
     /// <summary>
     /// A new player names themself and starts the first match.
     /// </summary>
-    static string InGame(string dir = null)
+    static string InGame()
     {
-        dir = TestGame.Boot(dir);
-        Assert.True(TestGame.RunUntil(() => TestGame.Shown("NameField"), 10), "no first-time screen");
-        Engine.Type("NameField", "Robin");
-        TestGame.Click("AcceptButton");
+        string dir = TestGame.NamePlayer("Robin", true);
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayerAName"), 10), "no match");
         return dir;
     }
