@@ -106,6 +106,42 @@ public class LosingTests
         Assert.Equal(new[] { "7", "Fay" }, new[] { Row(2, "RowPosition"), Row(2, "RowName") });
     }
 
+    static string[] LeaderboardNames(int rows)
+    {
+        TestGame.Click("LeaderboardButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("Entry_" + (rows - 1).ToString("D4")), 5), "no leaderboard rows");
+        Assert.Null(Engine.Find("Entry_" + rows.ToString("D4")));
+        string[] names = new string[rows];
+        for (int i = 0; i < rows; i++)
+        {
+            Assert.Equal((i + 1).ToString(), Row(i, "RowPosition"));
+            names[i] = Row(i, "RowName");
+        }
+        return names;
+    }
+
+    [Fact]
+    public void LeaderboardScreenShowsTheTopRowsEachTimeItOpens()
+    {
+        StartMatch();
+        TestGame.Click("PauseButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PauseMenuButton"), 3));
+        TestGame.Click("PauseMenuButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("LeaderboardButton"), 3));
+        string[] seeded = { "Ada", "Bruno", "Chen", "Dara", "Emil", "Fay" };
+        Assert.Equal(seeded, LeaderboardNames(6));
+        Assert.Equal("Level 6", Row(0, "RowLevel"));
+
+        TestGame.Click("LeaderboardBackButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("PlayButton"), 3));
+        TestGame.Click("PlayButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 3));
+        LoseLevel();
+        TestGame.Click("LosingMenuButton");
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("LeaderboardButton"), 3));
+        Assert.Equal(new[] { "Ada", "Bruno", "Chen", "Dara", "Emil", "Fay", "Tester" }, LeaderboardNames(7));
+    }
+
     [Fact]
     public void UseLifeReplaysTheLostLevelFromItsStart()
     {
