@@ -805,6 +805,9 @@ public class GameController : MonoBehaviour
             GameUnpause();
             initialPlayerBDownload = true;
             gettingPlayerB = false;
+            // A new match is saved once it has its opponent, so a life used in its first level
+            // replays that level.
+            GameSave.CurrentGame = GetGameSerializable();
             GetPlayerBData();
         }
         else

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -142,29 +145,54 @@ public class LosingTests
         Assert.Equal(new[] { "Ada", "Bruno", "Chen", "Dara", "Emil", "Fay", "Tester" }, LeaderboardNames(7));
     }
 
+    static string Stored(string dir, string key)
+    {
+        JObject server = JObject.Parse(File.ReadAllText(Path.Combine(dir, "playfab-server.json")));
+        JToken player = server["Players"].First(p => (string)p["PlayFabId"] == PlayFabClientPlugin.PFID);
+        return key == GameSave.RankKey ? (string)player["Statistics"][key] : (string)player["Data"][key]["Value"];
+    }
+
     [Fact]
     public void UseLifeReplaysTheLostLevelFromItsStart()
     {
-        StartMatch();
+        string data = StartMatch();
+        string opponent = TestGame.Text("PlayerBName");
+        LoseLevel();
+
+        // The first match's level 1, saved at its start: replayed from 0:0 against the same opponent.
+        TestGame.Click("UseLifeButton");
+        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
+        TestGame.Run(0.1f);
+        Assert.Equal(2, GameSave.Lives);
+        Assert.Equal("Level: 1", TestGame.Text("LevelText"));
+        Assert.Equal("Score: 0", TestGame.Text("PlayerAScore"));
+        Assert.Equal("Score: 0", TestGame.Text("PlayerBScore"));
+        Assert.Equal("14s", TestGame.Text("NextLevelText"));
+        Assert.Equal(opponent, TestGame.Text("PlayerBName"));
+
         string scoreA = null, scoreB = null;
         EventController.LevelIncreased += () => { scoreA = TestGame.Text("PlayerAScore"); scoreB = TestGame.Text("PlayerBScore"); };
         Score(true, 30);
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentLevel() == 2, 20), "level 1 not won");
         TestGame.Run(5);
         LoseLevel();
+        // The life used counts against the rank.
+        Assert.Equal("1", Stored(data, "lbRetry"));
+        Assert.Equal(GameController.GetRankForGame(2, 0, 0, float.Parse(Stored(data, "lbTime"), System.Globalization.CultureInfo.InvariantCulture), 1).ToString(), Stored(data, GameSave.RankKey));
 
         TestGame.Click("UseLifeButton");
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
         Assert.True(GameController.GetBall(0).transform.localPosition.magnitude < 20, "ball not reset");
         TestGame.Run(0.1f);
-        Assert.Equal(2, GameSave.Lives);
+        Assert.Equal(1, GameSave.Lives);
         Assert.Equal("Level: 2", TestGame.Text("LevelText"));
         Assert.Equal(scoreA, TestGame.Text("PlayerAScore"));
         Assert.Equal(scoreB, TestGame.Text("PlayerBScore"));
         Assert.Equal("16s", TestGame.Text("NextLevelText"));
 
         LoseLevel();
-        Assert.Equal("Use Life (2 Left)", TestGame.Text("LifeText"));
+        Assert.Equal("Use Life (1 Left)", TestGame.Text("LifeText"));
+        Assert.Equal("2", Stored(data, "lbRetry"));
     }
 
     [Fact]

@@ -12,8 +12,9 @@ public class OptionsAndMusicTests
     static string ToMenu()
     {
         string data = TestGame.NamePlayer("Tester", false);
-        Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 30), "no match");
-        TestGame.Run(3);
+        bool named = false;
+        EventController.SaveGameRequest += d => named |= d.ContainsKey("player");
+        Assert.True(TestGame.RunUntil(() => named && !SaveController.IsSaving, 30), "name not saved");
         TestGame.Boot(data);
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 30), "no menu");
         TestGame.Run(0.5f);

@@ -318,6 +318,12 @@ namespace PlayFab
                             result.Error = new ScriptExecutionError { Error = "JavascriptException", Message = "UseLife: " + e.Message };
                             return result;
                         }
+                        // The life is counted in the saved match, which the game reads back as its retries.
+                        if (saved.Type == JTokenType.Object)
+                        {
+                            saved["retries"] = (int)(saved["retries"] ?? 0) + 1;
+                            p.Data["currentGame"].Value = saved.ToString(Formatting.None);
+                        }
                         p.Currency["lf"] = lives - 1;
                         answer = new JObject { ["game"] = saved, ["lives"] = lives - 1 };
                     }
