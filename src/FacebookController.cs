@@ -82,6 +82,7 @@ public class FacebookController : MonoBehaviour {
 	void InternalLogout() {
 		if(Facebook.Unity.FB.IsInitialized && Facebook.Unity.FB.IsLoggedIn) {
 			Facebook.Unity.FB.LogOut();
+			m_nameGot = false;
 			// Listeners learn of the logout through the same event as a login, with success false.
 			EventController.OnFacebookAuthenticationResult(false, true);
 		}
@@ -106,8 +107,8 @@ public class FacebookController : MonoBehaviour {
 				400);
 		} else if(!result.Cancelled) {
 			if(!string.IsNullOrEmpty(result.RawResult)) {
-				// m_nameGot makes this run only for the first successful login in this instance's
-				// life; later logins raise nothing here.
+				// m_nameGot makes this run once per login; a logout clears it, so the next login
+				// takes the same path.
 				if(!m_nameGot) {
 					m_nameGot = true;
 

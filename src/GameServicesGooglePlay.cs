@@ -36,11 +36,13 @@ public class GameServicesGooglePlay : GameServices {
 	protected override void Authenticate() {
 		// Login if we're not already authenticated
 		if(UnityEngine.Social.localUser.authenticated == false) {
-			// Result goes through EventController so the base class updates its state; no event
-			// fires when already signed in.
+			// Result goes through EventController so the base class updates its state.
 			UnityEngine.Social.localUser.Authenticate((bool success) => {
 				EventController.OnGameServiceAuthenticationResult(success);
 			});
+		} else {
+			// Already signed in is reported as a sign-in, so the base class clears its flag.
+			EventController.OnGameServiceAuthenticationResult(true);
 		}
 	}
 

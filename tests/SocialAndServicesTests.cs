@@ -64,9 +64,20 @@ public class SocialAndServicesTests
         Assert.True(TestGame.RunUntil(() => loads == 1, 3), "player data not reloaded");
         Assert.NotNull(FacebookIdOf(dir, PlayFabClientPlugin.PFID));
 
+        string facebookId = FacebookIdOf(dir, PlayFabClientPlugin.PFID);
+
         TestGame.Click("FacebookLogoutButton");
         Assert.True(TestGame.RunUntil(() => FacebookIdOf(dir, PlayFabClientPlugin.PFID) == null, 3), "not unlinked");
         EventController.UserLoaded -= counter;
+
+        // A second log-in in the same run links again, so a restart logs in as the same player.
+        string player = PlayFabClientPlugin.PFID;
+        TestGame.Click("FacebookLoginButton");
+        Assert.True(TestGame.RunUntil(() => FacebookIdOf(dir, player) == facebookId, 3), "not linked again");
+        TestGame.Run(4);
+        TestGame.Boot(dir);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 10), "no menu after restart");
+        Assert.Equal(player, PlayFabClientPlugin.PFID);
     }
 
     [Fact]
@@ -87,12 +98,19 @@ public class SocialAndServicesTests
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("SocialButton"), 3));
         TestGame.Click("SocialButton");
         Assert.True(TestGame.RunUntil(() => TestGame.Shown("AchievementsButton"), 2));
+        // Signing in while signed in answers at once, so a later sign-in is not blocked.
+        TestGame.Click("GameServicesLoginButton");
+        Assert.False(GameServices.Authenticating);
         string list = Output(() => TestGame.Click("AchievementsButton"));
         Assert.Contains(stored[0] + " unlocked", list);
 
         TestGame.Click("GameServicesSignoutButton");
         Assert.False(Social.localUser.authenticated);
         Assert.DoesNotContain(stored[0], Output(() => TestGame.Click("AchievementsButton")));
+
+        TestGame.Click("GameServicesLoginButton");
+        Assert.True(TestGame.RunUntil(() => Social.localUser.authenticated, 2), "not signed in again");
+        Assert.Contains(stored[0] + " unlocked", Output(() => TestGame.Click("AchievementsButton")));
     }
 
     [Fact]
