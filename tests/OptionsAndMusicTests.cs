@@ -27,6 +27,11 @@ public class OptionsAndMusicTests
         return go == null ? null : go.GetComponent<SoundSource>();
     }
 
+    static bool ClickPlaying()
+    {
+        return System.Array.Exists(Object.FindObjectsOfType<SoundSource>(), s => s.Playing && s.soundInfo != null && s.soundInfo.ID == "ButtonClick");
+    }
+
     static string Line(string prefix)
     {
         return Engine.Show().Find(s => s.StartsWith(prefix));
@@ -38,7 +43,9 @@ public class OptionsAndMusicTests
         string data = ToMenu();
         SoundSource music = Music();
         Assert.True(music.Playing);
+        Assert.False(ClickPlaying());
         TestGame.Click("OptionsButton");
+        Assert.True(ClickPlaying(), "no tap sound");
         TestGame.Run(0.5f);
         Assert.Equal("Toggle MusicToggle: on", Line("Toggle MusicToggle"));
         Assert.Equal("Toggle SoundToggle: on", Line("Toggle SoundToggle"));
@@ -77,6 +84,7 @@ public class OptionsAndMusicTests
         TestGame.Run(0.5f);
         Assert.Null(Music());
         TestGame.Click("OptionsButton");
+        Assert.False(ClickPlaying(), "tap sound with sound off");
         TestGame.Run(0.5f);
         Assert.Equal("Toggle MusicToggle: off", Line("Toggle MusicToggle"));
         Assert.Equal("Toggle SoundToggle: off", Line("Toggle SoundToggle"));
@@ -278,6 +286,7 @@ public class OptionsAndMusicTests
         // The placeholder tracks are silent: nothing emits.
         TestGame.Run(0.5f);
         Assert.All(bands, b => Assert.Equal(0, b.GetEmissionRate()));
+        Assert.Equal(0, beat.particleCount);
 
         // A clip with sound: tones in every band, in bursts of a quarter second.
         AudioClip clip = music.audioSource.clip;
@@ -290,11 +299,19 @@ public class OptionsAndMusicTests
                 foreach (float f in tones) data[i] += 0.15f * Mathf.Sin(2 * Mathf.PI * f * t);
         }
         clip.SetData(data, 0);
-        beat.EnableEmission(false);
-        beat.Clear();
+        BeatCounter counter = new BeatCounter();
+        music.GetComponent<AudioProcessor>().addAudioCallback(counter);
         music.audioSource.time = 0;
         TestGame.Run(1.5f);
         Assert.All(bands, b => Assert.True(b.GetEmissionRate() > 0));
-        Assert.True(beat.particleCount > 0, "no beat");
+        Assert.True(counter.beats > 0, "no beat");
+        Assert.Equal(counter.beats, beat.particleCount);
+    }
+
+    class BeatCounter : AudioProcessor.AudioCallbacks
+    {
+        public int beats;
+        public void onOnbeatDetected() { beats++; }
+        public void onSpectrum(float[] spectrum) { }
     }
 }
