@@ -157,6 +157,15 @@ public class Ball : MonoBehaviour
         }
         // Pushes from bombs and bounces change the direction only.
         SetVelocity(physics.velocity);
+
+        // The side walls move in with Narrow, so a ball left outside them is put back inside.
+        float radius = GetComponent<Collider2D>().bounds.extents.x;
+        Vector3 pos = transform.position;
+        float x = Mathf.Clamp(pos.x, GameController.GetTopLeftBounds().x + radius, GameController.GetBottomrRightBounds().x - radius);
+        if (x != pos.x)
+        {
+            transform.position = new Vector3(x, pos.y, pos.z);
+        }
     }
 
     void OnCollisionEnter2D(Collision2D collision)

@@ -34,6 +34,31 @@ public class BallTests
     }
 
     [Fact]
+    public void NarrowPutsABallFromTheOuterStripBackInTheField()
+    {
+        StartMatch();
+        foreach (PowerupDefinition def in Definitions.Powerups)
+        {
+            def.minLevel = 99;
+        }
+        int scored = 0;
+        EventController.PlayerAScore += () => scored++;
+        EventController.PlayerBScore += () => scored++;
+
+        Ball ball = GameController.GetBall(0);
+        ball.SetPositionNormalized(new Vector2(0.95f, 0.5f));
+        ball.SetVelocity(new Vector2(1, 1));
+        EventController.OnPowerupActivated("Narrow", 30, GameController.GetPlayerB());
+        float radius = ball.GetComponent<Collider2D>().bounds.extents.x;
+        Engine.Step();
+        Assert.True(TestGame.RunUntil(() =>
+        {
+            Assert.InRange(GameController.GetBall(0).transform.position.x, GameController.GetTopLeftBounds().x + radius - 0.01f, GameController.GetBottomrRightBounds().x - radius + 0.01f);
+            return scored > 0;
+        }, 20), "no goal after Narrow");
+    }
+
+    [Fact]
     public void EdgesScoreUnlessGuardedAndPauseHoldsTheBall()
     {
         StartMatch();
