@@ -1,5 +1,3 @@
-using System.IO;
-using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -145,13 +143,6 @@ public class LosingTests
         Assert.Equal(new[] { "Ada", "Bruno", "Chen", "Dara", "Emil", "Fay", "Tester" }, LeaderboardNames(7));
     }
 
-    static string Stored(string dir, string key)
-    {
-        JObject server = JObject.Parse(File.ReadAllText(Path.Combine(dir, "playfab-server.json")));
-        JToken player = server["Players"].First(p => (string)p["PlayFabId"] == PlayFabClientPlugin.PFID);
-        return key == GameSave.RankKey ? (string)player["Statistics"][key] : (string)player["Data"][key]["Value"];
-    }
-
     [Fact]
     public void UseLifeReplaysTheLostLevelFromItsStart()
     {
@@ -177,8 +168,10 @@ public class LosingTests
         TestGame.Run(5);
         LoseLevel();
         // The life used counts against the rank.
-        Assert.Equal("1", Stored(data, "lbRetry"));
-        Assert.Equal(GameController.GetRankForGame(2, 0, 0, float.Parse(Stored(data, "lbTime"), System.Globalization.CultureInfo.InvariantCulture), 1).ToString(), Stored(data, GameSave.RankKey));
+        JToken stored = TestGame.ServerPlayer(data, PlayFabClientPlugin.PFID);
+        Assert.Equal("1", (string)stored["Data"]["lbRetry"]["Value"]);
+        float time = float.Parse((string)stored["Data"]["lbTime"]["Value"], System.Globalization.CultureInfo.InvariantCulture);
+        Assert.Equal(GameController.GetRankForGame(2, 0, 0, time, 1), (int)stored["Statistics"][GameSave.RankKey]);
 
         TestGame.Click("UseLifeButton");
         Assert.True(TestGame.RunUntil(() => GameController.GetCurrentScene() == GameScenes.GAME, 5), "life not used");
@@ -192,7 +185,7 @@ public class LosingTests
 
         LoseLevel();
         Assert.Equal("Use Life (1 Left)", TestGame.Text("LifeText"));
-        Assert.Equal("2", Stored(data, "lbRetry"));
+        Assert.Equal("2", (string)TestGame.ServerPlayer(data, PlayFabClientPlugin.PFID)["Data"]["lbRetry"]["Value"]);
     }
 
     [Fact]

@@ -47,8 +47,7 @@ public class SocialAndServicesTests
 
     static string FacebookIdOf(string dir, string playFabId)
     {
-        JObject server = JObject.Parse(File.ReadAllText(Path.Combine(dir, "playfab-server.json")));
-        return (string)server["Players"].First(p => (string)p["PlayFabId"] == playFabId)["FacebookId"];
+        return (string)TestGame.ServerPlayer(dir, playFabId)["FacebookId"];
     }
 
     [Fact]

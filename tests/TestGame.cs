@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -66,5 +68,14 @@ static class TestGame
     public static bool Shown(string name)
     {
         return Engine.Find(name) != null;
+    }
+
+    /// <summary>
+    /// A player as the server stand-in keeps it in the data folder.
+    /// </summary>
+    public static JToken ServerPlayer(string dataPath, string playFabId)
+    {
+        JObject server = JObject.Parse(File.ReadAllText(Path.Combine(dataPath, "playfab-server.json")));
+        return server["Players"].First(p => (string)p["PlayFabId"] == playFabId);
     }
 }
