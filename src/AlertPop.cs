@@ -172,7 +172,7 @@ public class AlertPop : MonoBehaviour {
             {
                 if (s_instance.m_alertQueue[i].id == id)
                 {
-                    s_instance.m_alertQueue.RemoveAt(i);
+                    s_instance.m_alertQueue.RemoveAt(i--);
                 }
             }
         }
@@ -230,11 +230,12 @@ public class AlertPop : MonoBehaviour {
         }
         else
         {
-            // When the queue is not empty, the queue head is shown instead of this call's alert;
-            // a priority one (as ProcessQueue re-shows the head it took) goes straight on.
+            // Nothing is on screen while the queue holds alerts only when paused, so this call's
+            // alert waits behind them for Resume; a priority one (as ProcessQueue re-shows the head
+            // it took) goes straight on.
             if (!priority && m_alertQueue.Count > 0 )
             {
-                ProcessQueue();
+                m_alertQueue.Add(new AlertQueue(id, title, message, buttons, buttonsColor, onClose, type, size));
                 return;
             }
         }
@@ -278,6 +279,8 @@ public class AlertPop : MonoBehaviour {
             {
                 m_buttonList[i].gameObject.SetActive(true);
                 m_buttonTexts[i].text = buttons[i];
+                if (buttonsColor != null)
+                    m_buttonList[i].GetComponent<Graphic>().color = buttonsColor[i];
             }
             else
             {
@@ -344,6 +347,9 @@ public class AlertPop : MonoBehaviour {
     /// </summary>
     private void pause()
     {
+        if (!m_isShowing)
+            return;
+
         m_isShowing = false;
         this.gameObject.SetActive(false);
         m_alertQueue.Insert(0, currentAlert);
@@ -363,9 +369,9 @@ public class AlertPop : MonoBehaviour {
         {
             AlertQueue a = m_alertQueue[0];
             m_alertQueue.RemoveAt(0);
-            // Re-shown through the overload that colours every button green and uses height 400,
-            // whatever colours or size it was queued with.
-            Show(a.id, a.title, a.message, a.buttons, a.onClose, true, a.type, 400);
+            // Re-shown with the colours it was queued with, at height 400 whatever size it was
+            // queued with.
+            Show(a.id, a.title, a.message, a.buttons, a.buttonsColor, a.onClose, true, a.type, 400);
         }
     }
 

@@ -1519,18 +1519,18 @@ public class GameController : MonoBehaviour
         s_instance.playerB.Setup(PaddleControlType.EASYBOT, true);
         s_instance.playerA.Setup(Definitions.Settings.PlayerA, false);
         s_instance.lifeUsed = gs.retries;
-        s_instance.playerAPowerupsCount = gs.powerupsTotal;
 
         for (int i = 0; i < gs.pa_powerups.Count; i++)
         {
-            // Powerups are activated again with the elapsed time since the save, and these
-            // activations count toward the powerup totals again.
-            EventController.OnPowerupActivated(gs.pa_powerups[i], gs.gameTime - gs.pa_powerupsStarted[i], s_instance.playerA);
+            // Powerups are activated again for the time they had left at the save; the count is
+            // restored after them, so these activations are not counted twice.
+            EventController.OnPowerupActivated(gs.pa_powerups[i], Definitions.GetPowerup(gs.pa_powerups[i]).time - (gs.gameTime - gs.pa_powerupsStarted[i]), s_instance.playerA);
         }
         for (int i = 0; i < gs.pb_powerups.Count; i++)
         {
-            EventController.OnPowerupActivated(gs.pb_powerups[i], gs.gameTime - gs.pb_powerupsStarted[i], s_instance.playerB);
+            EventController.OnPowerupActivated(gs.pb_powerups[i], Definitions.GetPowerup(gs.pb_powerups[i]).time - (gs.gameTime - gs.pb_powerupsStarted[i]), s_instance.playerB);
         }
+        s_instance.playerAPowerupsCount = gs.powerupsTotal;
         s_instance.SetupBallMod();
         s_instance.SetupBounds();
 

@@ -100,8 +100,10 @@ public class GameOverPanel : MonoBehaviour {
 	private void OnDisable() {
 		VeltaliaAdEvents.AdDismissed -= HandleAdDismissed;
 		
-		// LeaderboardResponseCurrent and GameSaved are not unsubscribed here, so a pending request
-		// can still fire after the panel closes.
+		// Every request handler is unsubscribed, so a pending request does nothing after the panel
+		// closes; OnEnable asks again.
+		EventController.GameSaved -= HandleGameSaved;
+		EventController.LeaderboardResponseCurrent -= HandleLeaderboardResponseCurrent;
 		EventController.LeaderboardResponse -= HandleLeaderboardResponse;
 		EventController.CurrenciesResponse -= HandleCurrenciesUpdated;
 

@@ -27,6 +27,7 @@ public class ListWrap<TValue> : List<TValue>, ISerializationCallbackReceiver
     public void OnAfterDeserialize()
     {
         Clear();
-        AddRange(list);
+        if (list != null)
+            AddRange(list);
     }
 }

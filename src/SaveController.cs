@@ -273,8 +273,8 @@ public class SaveController : MonoBehaviour
         s_instance = this;
         DontDestroyOnLoad(this.gameObject);
 
-        m_lastSave = Time.time;
-        m_lastTrigger = Time.time;
+        m_lastSave = Time.realtimeSinceStartup;
+        m_lastTrigger = Time.realtimeSinceStartup;
 
         EventController.GameSaved += HandleGameSaved;
         EventController.GameSaveFailed += HandleGameSaveFailed;
@@ -310,7 +310,7 @@ public class SaveController : MonoBehaviour
 
         // Only flags a save; Update sends it once the timing rules pass.
         s_instance.m_retriggerSave = true;
-        s_instance.m_lastTrigger = Time.time;
+        s_instance.m_lastTrigger = Time.realtimeSinceStartup;
     }
 
     public static void ForceSave()
@@ -402,8 +402,6 @@ public class SaveController : MonoBehaviour
             m_saveBuffer = m_lockBuffer;
             m_saveLocked = false;
             m_lockBuffer = new Dictionary<string, SaveValue>();
-            // This uses realtimeSinceStartup, but Awake and SaveGame use Time.time, so the two
-            // clocks differ after pauses or time scaling.
             m_lastSave = Time.realtimeSinceStartup;
 
             if (m_saveBuffer.Count > 0 || CurrencyUpdatesAvailable())

@@ -31,6 +31,8 @@ public class SerializableStringDictionary<TValue> : Dictionary<string, TValue>, 
     public void OnAfterDeserialize()
     {
         Clear();
+        if (keys == null || values == null)
+            return;
         // A key without a value (lists of different lengths) is dropped.
         for (int i = 0; i < Mathf.Min(keys.Count, values.Count); i++)
         {

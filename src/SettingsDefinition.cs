@@ -13,7 +13,7 @@ public class SettingsDefinition
 	public KeyCode Key_PlayerALeft = KeyCode.LeftArrow;
 	public KeyCode Key_PlayerARight = KeyCode.RightArrow;
 	public KeyCode Key_PlayerBLeft = KeyCode.A;
-	public KeyCode Key_PlayerBRight = KeyCode.B;
+	public KeyCode Key_PlayerBRight = KeyCode.D;
 
 	public float MusicVolume = 1;
 	public float SoundVolume = 1;

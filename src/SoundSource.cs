@@ -80,6 +80,10 @@ public class SoundSource : MonoBehaviour {
                     InternalPlay(soundInfo.AudioFile, volume, panning, pitch, soundInfo.Loop);
                 }
             }
+            else
+            {
+                InternalPlay(soundInfo.AudioFile, volume, panning, pitch, soundInfo.Loop);
+            }
         }
     }
 
@@ -200,7 +204,8 @@ public class SoundSource : MonoBehaviour {
             }
             else if (soundInfo.AudioFile == null)
             {
-                Playing = false;
+                // Finished on the next Update, which releases the reference and hides the source.
+                playWhenReady = false;
             }
 
             return;
@@ -237,7 +242,7 @@ public class SoundSource : MonoBehaviour {
             return v;
 
         GameObject listener = inst.Listener;
-        if (listener == null)
+        if (listener == null && Camera.main != null)
             listener = Camera.main.gameObject;
 
         if (listener == null)
@@ -254,7 +259,7 @@ public class SoundSource : MonoBehaviour {
             return v;
 
         GameObject listener = inst.Listener;
-        if (listener == null)
+        if (listener == null && Camera.main != null)
             listener = Camera.main.gameObject;
 
         if (listener == null)
@@ -273,6 +278,9 @@ public class SoundSource : MonoBehaviour {
         GameObject listener = inst.Listener;
         Camera cam = Camera.main;
         float distance = 0f;
+
+        if (cam == null)
+            return v;
 
         if (listener == null)
             listener = cam.gameObject;

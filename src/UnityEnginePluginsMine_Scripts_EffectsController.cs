@@ -28,8 +28,8 @@ public class EffectsController : MonoBehaviour
 
 	void OnEnable()
 	{
-		// The pool must survive scene loads; on leaving GAME, every instance is stopped and hidden
-		// instead of destroyed.
+		// The pool must survive scene loads; on leaving GAME, every instance is stopped, hidden and
+		// put back under its holder instead of destroyed.
 		DontDestroyOnLoad(gameObject);
 		EventController.SceneChanged += HandleSceneChanged;
 		SetupPrefabs();
@@ -49,6 +49,7 @@ public class EffectsController : MonoBehaviour
 			{
 				for (int j = 0; j < Effects[keys[i]].Count; j++)
 				{
+					Effects[keys[i]][j].transform.SetParent(EffectHolder[keys[i]], false);
 					Effects[keys[i]][j].Stop();
 					Effects[keys[i]][j].gameObject.SetActive(false);
 				}
@@ -109,7 +110,7 @@ public class EffectsController : MonoBehaviour
 				for (int i = 0; i < def.count; i++)
 				{
 					// def.count sets the pool size; a count of 0 leaves an empty list, and
-					// ShowEffect would then fail to index it.
+					// ShowEffect then shows nothing.
 					obj = GameObject.Instantiate(def.prefab) as GameObject;
 					obj.transform.name = keys2[c]+"_"+i.ToString();
 					obj.transform.SetParent(EffectHolder[keys2[c]], false);
@@ -149,7 +150,7 @@ public class EffectsController : MonoBehaviour
 	public ParticleSystem ShowEffect(string effect, Vector3 position, Transform parent = null, bool force_world = false)
 	{
 		EffectDefinition def = GetDef(effect);
-		if (def != null)
+		if (def != null && Effects[effect].Count > 0)
 		{
 			// Takes the next instance in the cycle and moves the cursor, wrapping back to 0 at the
 			// end of the list.

@@ -105,6 +105,16 @@ public class LosingTests
         Assert.Equal(Color.red, RowColor(1, "RowShaft"));
         Assert.Equal(Color.blue, RowColor(1, "RowSides"));
         Assert.Equal(new[] { "7", "Fay" }, new[] { Row(2, "RowPosition"), Row(2, "RowName") });
+
+        // Closed and opened again while its rows are asked for, the screen still shows them once.
+        GameObject panel = ((GameOverPanel)Object.FindObjectOfType(typeof(GameOverPanel))).gameObject;
+        int rows = panel.GetComponentsInChildren<LeaderboardContainer>().Length;
+        panel.SetActive(false);
+        panel.SetActive(true);
+        panel.SetActive(false);
+        panel.SetActive(true);
+        TestGame.Run(1);
+        Assert.Equal(rows, panel.GetComponentsInChildren<LeaderboardContainer>().Length);
     }
 
     static string[] LeaderboardNames(int rows)

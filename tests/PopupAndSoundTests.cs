@@ -23,6 +23,8 @@ public class PopupAndSoundTests
 
         SoundSource effect = SoundController.PlayEffect("PlayerAScore");
         Assert.True(effect.Playing);
+        // Its clip is now loaded: played at a place in the world, it plays at once.
+        Assert.True(SoundController.PlayEffect("PlayerAScore", Vector3.zero, null).audioSource.isPlaying);
         Definitions.Settings.SoundVolume = 0;
         EventController.OnSoundToggled(false);
         Assert.False(effect.Playing);

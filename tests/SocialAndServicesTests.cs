@@ -215,5 +215,22 @@ public class SocialAndServicesTests
         TestGame.Click("AlertButton1");
         Assert.False(TestGame.Shown("AlertTitle"));
         Assert.Equal(new[] { "p0", "a2", "b1" }, closed);
+
+        // Pausing with nothing on screen queues nothing for Resume.
+        AlertPop.Pause();
+        AlertPop.Resume();
+        Assert.False(TestGame.Shown("AlertTitle"));
+
+        // Asked for while paused, alerts wait behind the paused one; Hide(id) takes every one with that id.
+        AlertPop.Show("c", "Third", "three", new[] { "C0" }, onClose);
+        AlertPop.Pause();
+        AlertPop.Show("d", "Fourth", "four", new[] { "D0" }, onClose);
+        AlertPop.Show("d", "Fourth", "four", new[] { "D0" }, onClose);
+        Assert.False(TestGame.Shown("AlertTitle"));
+        AlertPop.Resume();
+        Assert.Equal("Third", TestGame.Text("AlertTitle"));
+        AlertPop.Hide("d");
+        TestGame.Click("AlertButton0");
+        Assert.False(TestGame.Shown("AlertTitle"));
     }
 }
