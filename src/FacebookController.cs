@@ -135,6 +135,7 @@ public class FacebookController : MonoBehaviour {
 		// A reply without first_name also yields an empty name.
 		if(dict.ContainsKey("first_name")) {
 			var name = dict["first_name"].ToString();
+			m_userName = name;
 
 			EventController.OnFacebookNameResult(name);
 		} else {

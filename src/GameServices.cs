@@ -84,7 +84,8 @@ public abstract class GameServices : MonoBehaviour {
 
 		// Login automatically if need be
 		if(automaticAuthentication == true) {
-			// Automatic login skips InternalLogin, so the authenticating flag stays false for it.
+			// Automatic login skips InternalLogin, so the authenticating flag is set here.
+			authenticating = true;
 			Authenticate();
 		}
 	}
@@ -136,8 +137,9 @@ public abstract class GameServices : MonoBehaviour {
 	/// Handle definitions loaded
 	/// </summary>
 	private void HandleDefinitionsLoaded() {
-		// It only unsubscribes; achievements are not retrieved when definitions arrive later.
+		// One-shot: the achievements put off until the definitions arrived are retrieved now.
 		EventController.DefinitionLoaded -= HandleDefinitionsLoaded;
+		InternalRetrieveAchievements();
 	}
 
 

@@ -115,15 +115,15 @@ public class PlayFabClientPlugin: QueryTriggered{
 			single_bool = false;
 			switch (all_result_keys[i]) {
 			case "ball_speed_init":
-				float.TryParse (result.Data [all_result_keys [i]], out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_init = single_float;
 				break;
 			case "ball_speed_scale":
-				float.TryParse (result.Data [all_result_keys [i]], out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_scale = single_float;
 				break;
 			case "ball_speed_trigger":
-				float.TryParse (result.Data [all_result_keys [i]], out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_trigger = single_float;
 			break;
 			case "disableScreenScales":
@@ -131,11 +131,11 @@ public class PlayFabClientPlugin: QueryTriggered{
 				Definitions.MainControl.disableScreenScales = single_bool;
 			break;
 			case "paddle_speed_init":
-				float.TryParse (result.Data [all_result_keys [i]], out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.paddle_speed_init = single_float;
 			break;
 			case "paddle_speed_scale":
-				float.TryParse (result.Data [all_result_keys [i]], out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.paddle_speed_scale = single_float;
 			break;
 			case "screen_scales":
@@ -291,6 +291,9 @@ public class PlayFabClientPlugin: QueryTriggered{
 	}
 
 	void SendData(){
+		// While currency requests are out, their last answer sends the rest, so none goes twice.
+		if (sent_currency_sub > 0 || sent_currency_add > 0)
+			return;
 		if (sending_currency_sub) {
 			List<string> all_keys = new List<string> (save_currency_sub.Keys);
 			SetupNewQueries (all_keys.Count);
@@ -546,7 +549,7 @@ public class PlayFabClientPlugin: QueryTriggered{
 			lbe.powerups = int.Parse(result.Data["lbPowerups"].Value);
 		
 		if(result.Data.ContainsKey ("lbTime"))
-			lbe.time = float.Parse(result.Data["lbTime"].Value);
+			lbe.time = float.Parse(result.Data["lbTime"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
 		if(result.Data.ContainsKey ("player"))
 			lbe.player =  result.Data["player"].Value;

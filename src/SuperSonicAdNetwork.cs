@@ -70,6 +70,7 @@ public class SuperSonicAdNetwork : VeltaliaBaseAdNetwork
         SupersonicEvents.onRewardedVideoInitFailEvent += onRVInitFailEvent;
         SupersonicEvents.onRewardedVideoInitSuccessEvent += onRVInitSuccessEvent;
         SupersonicEvents.onRewardedVideoAdClosedEvent += onRVDidCloseEvent;
+        SupersonicEvents.onRewardedVideoShowFailEvent += onRVShowFailEvent;
 
         // interstitial event
         SupersonicEvents.onInterstitialInitSuccessEvent += onISInitSuccessEvent;
@@ -102,6 +103,7 @@ public class SuperSonicAdNetwork : VeltaliaBaseAdNetwork
         SupersonicEvents.onRewardedVideoInitFailEvent -= onRVInitFailEvent;
         SupersonicEvents.onRewardedVideoInitSuccessEvent -= onRVInitSuccessEvent;
         SupersonicEvents.onRewardedVideoAdClosedEvent -= onRVDidCloseEvent;
+        SupersonicEvents.onRewardedVideoShowFailEvent -= onRVShowFailEvent;
 
         // interstitial event
         SupersonicEvents.onInterstitialInitSuccessEvent -= onISInitSuccessEvent;

@@ -48,7 +48,7 @@ public class IAPDefinition
 
 		// The price is always reported as USD.
 		realCurrency = "USD";
-		if (item.VirtualCurrencyPrices.ContainsKey("RM"))
+		if (item.VirtualCurrencyPrices != null && item.VirtualCurrencyPrices.ContainsKey("RM"))
 		{
 			// The "RM" price is held in cents, so 199 becomes 1.99. If the item has no "RM" price,
 			// realAmount stays 0.

@@ -423,7 +423,7 @@ public class VeltaliaAdSystem : MonoBehaviour
     private void canShowAdRequest(string id, Dictionary<string, object> extra)
     {
         AdCampaignDefinition campaignDef = GetAdCampaignDefinitionByID(id);
-        // Sends a failure but does not return, so a known campaign is still processed afterward.
+        // Sends a failure and stops there.
         if(!_started)
         {
             Dictionary<string, object> o;
@@ -437,6 +437,7 @@ public class VeltaliaAdSystem : MonoBehaviour
                 o.Add("error","GAS has not been initialized.");
             }
             VeltaliaAdEvents.OnCanShowAdResponse(campaignDef == null ? id : campaignDef.id, false, o);
+            return;
         }
         if(campaignDef == null)
         {
@@ -588,7 +589,7 @@ public class VeltaliaAdSystem : MonoBehaviour
     {
         Dictionary<string, object> o;
         AdCampaignDefinition campaignDef = GetAdCampaignDefinitionByID(id);
-        // As in the can-show path, a failure is sent without returning.
+        // As in the can-show path, a failure is sent and the request ends.
         if(!_started)
         {
             o = new Dictionary<string, object>(extra);
@@ -601,6 +602,7 @@ public class VeltaliaAdSystem : MonoBehaviour
                 o.Add("error","GAS has not been initialized.");
             }
             VeltaliaAdEvents.OnAdFailedResponse(campaignDef == null ? id : campaignDef.id, o["error"] as string, o);
+            return;
         }
         if(campaignDef == null)
         {

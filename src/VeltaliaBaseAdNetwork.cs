@@ -198,7 +198,7 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
 
                 if (Initialize(campaigns))
                 {
-                    VeltaliaAdEvents.OnNetworkInitialized(network);
+                    VeltaliaAdEvents.OnNetworkInitialized(myName);
                     started = true;
                 }
                 else
@@ -342,11 +342,11 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
                 Dictionary<string, object> retval = cached_ads[i];
                 if (retval.ContainsKey("status"))
                 {
-                    extra["status"] = "caching failed";
+                    retval["status"] = "caching failed";
                 }
                 else
                 {
-                    extra.Add("status", "caching failed");
+                    retval.Add("status", "caching failed");
                 }
                 cached_failed.Add(retval);
                 cached_ads.RemoveAt(i);
@@ -461,7 +461,7 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
         // Find our latest one :D
         for (int i = found_ads.Count - 1; i >= 0; i--)
         {
-            if (!played_ads[i].ContainsKey("played_timestamp"))
+            if (!found_ads[i].ContainsKey("played_timestamp"))
             {
                 Debug.LogError("Somehow we set an ad as played without giving a timestamp! Should not happen!");
                 return null;
@@ -677,11 +677,11 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
                 Dictionary<string, object> retVal = playing_ads[i];
                 if (retVal.ContainsKey("status"))
                 {
-                    extra["status"] = "playing failed";
+                    retVal["status"] = "playing failed";
                 }
                 else
                 {
-                    extra.Add("status", "playing failed");
+                    retVal.Add("status", "playing failed");
                 }
                 played_failed.Add(retVal);
 

@@ -16,6 +16,7 @@ public class DefinitionsTests
         Assert.Null(Definitions.GetTutorial("NoSuchTutorial"));
         Assert.NotNull(Definitions.GetAchievement("getfrozen"));
         Assert.NotEmpty(Definitions.GetTutorial("TapToMove").message);
+        Assert.Equal(0, new IAPDefinition(new PlayFab.ClientModels.CatalogItem { ItemId = "unpriced" }).realAmount);
 
         int tutorials = Definitions.Tutorials.Count;
         int sounds = Definitions.Audio.def.Count;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -93,7 +94,10 @@ public class LosingTests
         StartMatch();
         // One power-up puts the player's rank between the seeded Emil and Fay.
         EventController.OnPowerupActivated("Wide", 1, GameController.GetPlayerA());
-        LoseLevel();
+        // Read under a locale whose decimal mark is a comma, the rows' times are the same.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { LoseLevel(); } finally { CultureInfo.CurrentCulture = culture; }
 
         Assert.Null(Engine.Find("Entry_0003"));
         Assert.Equal(new[] { "5", "Emil", "Level 2", "32s" }, new[] { Row(0, "RowPosition"), Row(0, "RowName"), Row(0, "RowLevel"), Row(0, "RowTime") });
@@ -180,7 +184,7 @@ public class LosingTests
         // The life used counts against the rank.
         JToken stored = TestGame.ServerPlayer(data, PlayFabClientPlugin.PFID);
         Assert.Equal("1", (string)stored["Data"]["lbRetry"]["Value"]);
-        float time = float.Parse((string)stored["Data"]["lbTime"]["Value"], System.Globalization.CultureInfo.InvariantCulture);
+        float time = float.Parse((string)stored["Data"]["lbTime"]["Value"], CultureInfo.InvariantCulture);
         Assert.Equal(GameController.GetRankForGame(2, 0, 0, time, 1), (int)stored["Statistics"][GameSave.RankKey]);
 
         TestGame.Click("UseLifeButton");

@@ -199,6 +199,16 @@ public class SaveAndResumeTests
         TestGame.Run(4);
         Assert.Equal("new", Saved(data, "qKey"));
         Assert.Equal("x", Saved(data, "qOther"));
+
+        // Asked for while a change of lives is being sent, a save waits for it; the change goes once.
+        int lives = GameSave.Lives;
+        SaveController.UpdateCurrency("lf", lives + 1);
+        SaveController.ForceSave();
+        Queue("qKey", "newer", trigger: false);
+        SaveController.ForceSave();
+        TestGame.Run(1);
+        Assert.Equal("newer", Saved(data, "qKey"));
+        Assert.Equal(lives + 1, (int)Server(data)["Currency"]["lf"]);
     }
 
     [Fact]

@@ -62,6 +62,7 @@ public class SocialAndServicesTests
         TestGame.Click("FacebookLoginButton");
         Assert.True(TestGame.RunUntil(() => loads == 1, 3), "player data not reloaded");
         Assert.NotNull(FacebookIdOf(dir, PlayFabClientPlugin.PFID));
+        Assert.Equal("Tester", FacebookController.UserName);
 
         string facebookId = FacebookIdOf(dir, PlayFabClientPlugin.PFID);
 
@@ -110,6 +111,17 @@ public class SocialAndServicesTests
         TestGame.Click("GameServicesLoginButton");
         Assert.True(TestGame.RunUntil(() => Social.localUser.authenticated, 2), "not signed in again");
         Assert.Contains(stored[0] + " unlocked", Output(() => TestGame.Click("AchievementsButton")));
+
+        // Signed in at a restart before the definitions are in, it reads what is unlocked once they
+        // are, and doesn't send it again.
+        TestGame.Run(4);
+        TestGame.Boot(dir);
+        Assert.True(TestGame.RunUntil(() => TestGame.Shown("MenuTitle"), 10), "no menu after restart");
+        TestGame.Run(0.2f);
+        string file = Path.Combine(dir, "playgames-achievements.json");
+        File.WriteAllText(file, "[]");
+        GameServices.TriggerAchivement("collectwide");
+        Assert.Equal("[]", File.ReadAllText(file));
     }
 
     [Fact]

@@ -2,7 +2,8 @@
 // SupersonicPlacement). No real ad is shown: after init, a rewarded video and an interstitial
 // become available, and showing one raises the SDK's events in order over the next frames, as a
 // watched ad would. Events reach the game only while a SupersonicEvents object exists, since the
-// SDK delivers them to that object. The offer wall is never initialised here, so it fails to show.
+// SDK delivers them to that object. The offer wall is never initialised here, so it fails to show,
+// as does a rewarded video while none is available.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -58,7 +59,7 @@ public class SupersonicAgent
     {
         if (!m_videoAvailable)
         {
-            Debug.LogWarning("Supersonic: no rewarded video available");
+            Steps(() => SupersonicEvents.RVShowFail("No rewarded video available"));
             return;
         }
         Debug.Log("Supersonic: rewarded video for " + m_rewardedUser + " at " + placementName);
@@ -159,6 +160,7 @@ public class SupersonicEvents : MonoBehaviour
     public static event Action<SupersonicPlacement> onRewardedVideoAdRewardedEvent;
     public static event Action onVideoEndEvent;
     public static event Action onRewardedVideoAdClosedEvent;
+    public static event Action<string> onRewardedVideoShowFailEvent;
 
     public static event Action onInterstitialInitSuccessEvent;
     public static event Action<SupersonicError> onInterstitialInitFailedEvent;
@@ -204,6 +206,7 @@ public class SupersonicEvents : MonoBehaviour
     internal static void RVRewarded(SupersonicPlacement p) { Raise(() => onRewardedVideoAdRewardedEvent?.Invoke(p)); }
     internal static void RVEnded() { Raise(() => onVideoEndEvent?.Invoke()); }
     internal static void RVClosed() { Raise(() => onRewardedVideoAdClosedEvent?.Invoke()); }
+    internal static void RVShowFail(string e) { Raise(() => onRewardedVideoShowFailEvent?.Invoke(e)); }
     internal static void ISInitSuccess() { Raise(() => onInterstitialInitSuccessEvent?.Invoke()); }
     internal static void ISInitFail(SupersonicError e) { Raise(() => onInterstitialInitFailedEvent?.Invoke(e)); }
     internal static void ISReady() { Raise(() => onInterstitialReadyEvent?.Invoke()); }
