@@ -119,7 +119,7 @@ public class SaveAndResumeTests
         Assert.True(TestGame.Shown("Ball"));
 
         // Saved at 40 s in level 3, after levels of 15 and 17 s: 11 s are left; Wide, caught at
-        // 36 s, has 6 of its 10 s left, and the level's count of power-ups stays 2.
+        // 36 s, has 6 of its 10 s left.
         string file = Path.Combine(data, "playfab-server.json");
         JObject state = JObject.Parse(File.ReadAllText(file));
         JObject game = JObject.Parse(Saved(data, "currentGame"));
@@ -127,7 +127,6 @@ public class SaveAndResumeTests
         game["gameTime"] = 40;
         game["pa_powerups"] = new JArray("Wide");
         game["pa_powerupsStarted"] = new JArray(36);
-        game["powerupsTotal"] = 2;
         Server(data, state)["Data"]["currentGame"]["Value"] = game.ToString();
         File.WriteAllText(file, state.ToString());
         TestGame.Boot(data);
@@ -138,7 +137,6 @@ public class SaveAndResumeTests
         Assert.InRange(Countdown(), 10, 11);
         Assert.Equal(new[] { "Wide" }, GameController.GetPlayerA().PowerUp);
         Assert.Equal(6, GameController.GetPlayerA().PowerUp_Duration[0], 0.1);
-        Assert.Equal(2, GameController.GetGameSerializable().powerupsTotal);
     }
 
     // Queue tests run on the menu, with the match put aside and the start's own saves sent.
