@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using PlayFab;
@@ -115,15 +116,15 @@ public class PlayFabClientPlugin: QueryTriggered{
 			single_bool = false;
 			switch (all_result_keys[i]) {
 			case "ball_speed_init":
-				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], NumberStyles.Float, CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_init = single_float;
 				break;
 			case "ball_speed_scale":
-				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], NumberStyles.Float, CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_scale = single_float;
 				break;
 			case "ball_speed_trigger":
-				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], NumberStyles.Float, CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.ball_speed_trigger = single_float;
 			break;
 			case "disableScreenScales":
@@ -131,11 +132,11 @@ public class PlayFabClientPlugin: QueryTriggered{
 				Definitions.MainControl.disableScreenScales = single_bool;
 			break;
 			case "paddle_speed_init":
-				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], NumberStyles.Float, CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.paddle_speed_init = single_float;
 			break;
 			case "paddle_speed_scale":
-				float.TryParse (result.Data [all_result_keys [i]], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out single_float);
+				float.TryParse (result.Data [all_result_keys [i]], NumberStyles.Float, CultureInfo.InvariantCulture, out single_float);
 				Definitions.MainControl.paddle_speed_scale = single_float;
 			break;
 			case "screen_scales":
@@ -549,7 +550,7 @@ public class PlayFabClientPlugin: QueryTriggered{
 			lbe.powerups = int.Parse(result.Data["lbPowerups"].Value);
 		
 		if(result.Data.ContainsKey ("lbTime"))
-			lbe.time = float.Parse(result.Data["lbTime"].Value, System.Globalization.CultureInfo.InvariantCulture);
+			lbe.time = float.Parse(result.Data["lbTime"].Value, CultureInfo.InvariantCulture);
 
 		if(result.Data.ContainsKey ("player"))
 			lbe.player =  result.Data["player"].Value;
