@@ -28,7 +28,7 @@ public static class AssetsController
             DebugTool.LogError("AssetsController: no prefab at " + folder + name);
             return null;
         }
-        GameObject obj = (GameObject)Object.Instantiate(prefab);
+        GameObject obj = Object.Instantiate(prefab);
         obj.name = name;
         return obj;
     }

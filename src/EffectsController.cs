@@ -111,7 +111,7 @@ public class EffectsController : MonoBehaviour
 				{
 					// def.count sets the pool size; a count of 0 leaves an empty list, and
 					// ShowEffect then shows nothing.
-					obj = GameObject.Instantiate(def.prefab) as GameObject;
+					obj = GameObject.Instantiate(def.prefab);
 					obj.transform.name = keys2[c]+"_"+i.ToString();
 					obj.transform.SetParent(EffectHolder[keys2[c]], false);
 					obj.transform.localPosition = Vector3.zero;

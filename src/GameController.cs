@@ -649,7 +649,7 @@ public class GameController : MonoBehaviour
     /// </summary>
     public static Ball CreateBall(Vector3 position)
     {
-        GameObject ballObj = (GameObject)Instantiate(s_instance.BallPrefab);
+        GameObject ballObj = Instantiate(s_instance.BallPrefab);
         ballObj.transform.name = "Ball";
         ballObj.transform.SetParent(s_instance.GameHolder.transform, false);
         ballObj.transform.localPosition = position;
@@ -680,11 +680,11 @@ public class GameController : MonoBehaviour
     /// </summary>
     void SetupGame()
     {
-        GameObject paddleObj = (GameObject)GameObject.Instantiate(PaddlePrefab);
+        GameObject paddleObj = GameObject.Instantiate(PaddlePrefab);
         playerA = paddleObj.GetComponent<Paddle>();
         playerA.transform.name = "PaddleA";
         playerA.transform.parent = GameHolder.transform;
-        paddleObj = (GameObject)GameObject.Instantiate(PaddlePrefab);
+        paddleObj = GameObject.Instantiate(PaddlePrefab);
         playerB = paddleObj.GetComponent<Paddle>();
         playerB.transform.name = "PaddleB";
         playerB.transform.parent = GameHolder.transform;
@@ -708,7 +708,7 @@ public class GameController : MonoBehaviour
 
             for (int j = 0; j < 5; j++)
             {
-                go = Instantiate(PowerupPrefabs[keyList[i]], Vector3.zero, Quaternion.identity) as GameObject;
+                go = Instantiate(PowerupPrefabs[keyList[i]], Vector3.zero, Quaternion.identity);
                 go.name = keyList[i] + "_" + j.ToString("D2");
                 go.transform.parent = t;
                 Powerups[keyList[i]].Add(go.GetComponent<BasePowerup>());

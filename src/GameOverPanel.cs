@@ -109,7 +109,7 @@ public class GameOverPanel : MonoBehaviour {
 
 		// Clear out entries
 		for(int i = myEntries.Count; i-- > 0;) {
-			LeaderboardContainer entry = myEntries[i] as LeaderboardContainer;
+			LeaderboardContainer entry = myEntries[i];
 			Destroy(entry.gameObject);
 			myEntries.RemoveAt(i);
 		}
@@ -163,7 +163,7 @@ public class GameOverPanel : MonoBehaviour {
 		LeaderboardContainer container = null;
 		for(int i = 0; i < entries.Count; i++) {
 			// Create prefab
-			obj = Instantiate(LeaderboardEntryPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+			obj = Instantiate(LeaderboardEntryPrefab, Vector3.zero, Quaternion.identity);
 			container = obj.GetComponent<LeaderboardContainer>();
 			
 

@@ -37,7 +37,7 @@ public class LeaderboardPanel : MonoBehaviour
         EventController.LeaderboardResponse -= HandleLeaderboardResponse;
         for (int i = 0; i < entries.Count; i++)
         {
-            GameObject row = Instantiate(m_rowPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject row = Instantiate(m_rowPrefab, Vector3.zero, Quaternion.identity);
             row.transform.name = "Entry_" + i.ToString("D4");
             row.transform.SetParent(m_content, false);
             row.GetComponent<LeaderboardContainer>().Setup(entries[i]);
