@@ -526,27 +526,26 @@ public class GameController : MonoBehaviour
             CheckNextLevel();
             UpdateTimers();
 
-            // Despite its name this holds seconds left in the level, not a percentage.
-            float nextLevelPercent = NextLevelTime - (GetTime() - LevelStartedTime);
-            if (!tenSecondsTrigger && nextLevelPercent <= 10)
+            float secondsLeft = NextLevelTime - (GetTime() - LevelStartedTime);
+            if (!tenSecondsTrigger && secondsLeft <= 10)
             {
                 tenSecondsTrigger = true;
                 TutorialPop.Show("TenSecondsLeft", nextLevelT.gameObject);
             }
             // Plays a tick once per whole second during the last 25 seconds, louder as the end
             // nears.
-            if (nextLevelPercent <= 25)
+            if (secondsLeft <= 25)
             {
-                int secTrigger = Mathf.FloorToInt(nextLevelPercent);
+                int secTrigger = Mathf.FloorToInt(secondsLeft);
                 if (secTrigger != secondsTrigger)
                 {
                     secondsTrigger = secTrigger;
                     // Volume grows about 3.3% per second below min(25, half the level length).
                     // Example: a 15 s level ticks from 7 s left, reaching about 0.23 at 0.
-                    float trigger = Mathf.Clamp01((Mathf.Min(25, NextLevelTime * 0.5f) - secTrigger) * 0.033f);
-                    if (trigger > 0)
+                    float volume = Mathf.Clamp01((Mathf.Min(25, NextLevelTime * 0.5f) - secTrigger) * 0.033f);
+                    if (volume > 0)
                     {
-                        SoundController.PlayEffect("TimerTick", trigger);
+                        SoundController.PlayEffect("TimerTick", volume);
                     }
                 }
             }
@@ -963,13 +962,13 @@ public class GameController : MonoBehaviour
 
         levelT.text = "Level: " + CurrentLevel;
 
-        string text = string.Empty;
-        string text2 = string.Empty;
+        string playerAPowerups = string.Empty;
+        string playerBPowerups = string.Empty;
         int count = 0;
         if (playerA.PowerUp.Count > 0)
         {
             count = playerA.GetPowerupCount(playerA.PowerUp[0]);
-            text = playerA.PowerUp[0] + (count > 1 ? "(" + count + ")" : "");
+            playerAPowerups = playerA.PowerUp[0] + (count > 1 ? "(" + count + ")" : "");
             // Fill runs from 1 down to 0 over the first powerup's duration.
             playerAPowerupRT.fillAmount = 1 - (totalTime - playerA.PowerUp_StartedAt[0]) / playerA.PowerUp_Duration[0];
             for (int i = 1; i < playerA.PowerUp.Count; i++)
@@ -979,11 +978,11 @@ public class GameController : MonoBehaviour
                 if (playerA.PowerUp.IndexOf(playerA.PowerUp[i]) == i)
                 {
                     count = playerA.GetPowerupCount(playerA.PowerUp[i]);
-                    text += "," + playerA.PowerUp[i] + (count > 1 ? "(" + count + ")" : "");
+                    playerAPowerups += "," + playerA.PowerUp[i] + (count > 1 ? "(" + count + ")" : "");
                     // Long lists are cut to 19 characters plus an ellipsis.
-                    if (text.Length > 20)
+                    if (playerAPowerups.Length > 20)
                     {
-                        text = text.Remove(19, text.Length - 19) + "...";
+                        playerAPowerups = playerAPowerups.Remove(19, playerAPowerups.Length - 19) + "...";
                         break;
                     }
                 }
@@ -993,22 +992,22 @@ public class GameController : MonoBehaviour
         {
             playerAPowerupRT.fillAmount = 0;
         }
-        playerAPowerupT.text = text;
+        playerAPowerupT.text = playerAPowerups;
 
         if (playerB.PowerUp.Count > 0)
         {
             count = playerB.GetPowerupCount(playerB.PowerUp[0]);
-            text2 = playerB.PowerUp[0] + (count > 1 ? "(" + count + ")" : "");
+            playerBPowerups = playerB.PowerUp[0] + (count > 1 ? "(" + count + ")" : "");
             playerBPowerupRT.fillAmount = 1 - (totalTime - playerB.PowerUp_StartedAt[0]) / playerB.PowerUp_Duration[0];
             for (int i = 1; i < playerB.PowerUp.Count; i++)
             {
                 if (playerB.PowerUp.IndexOf(playerB.PowerUp[i]) == i)
                 {
                     count = playerB.GetPowerupCount(playerB.PowerUp[i]);
-                    text2 += "," + playerB.PowerUp[i] + (count > 1 ? "(" + count + ")" : "");
-                    if (text2.Length > 20)
+                    playerBPowerups += "," + playerB.PowerUp[i] + (count > 1 ? "(" + count + ")" : "");
+                    if (playerBPowerups.Length > 20)
                     {
-                        text2 = text2.Remove(19, text2.Length - 19) + "...";
+                        playerBPowerups = playerBPowerups.Remove(19, playerBPowerups.Length - 19) + "...";
                         break;
                     }
                 }
@@ -1018,7 +1017,7 @@ public class GameController : MonoBehaviour
         {
             playerBPowerupRT.fillAmount = 0;
         }
-        playerBPowerupT.text = text2;
+        playerBPowerupT.text = playerBPowerups;
     }
 
     void CheckNextLevel()
@@ -1468,12 +1467,12 @@ public class GameController : MonoBehaviour
 
         for (int i = 0; i < s_instance.ball.Count; i++)
         {
-            Vector2 j = s_instance.ball[i].GetNormalizedPosition();
-            saveData.ball_x.Add(j.x);
-            saveData.ball_y.Add(j.y);
-            j = s_instance.ball[i].GetVelocity();
-            saveData.ball_velx.Add(j.x);
-            saveData.ball_vely.Add(j.y);
+            Vector2 ballVector = s_instance.ball[i].GetNormalizedPosition();
+            saveData.ball_x.Add(ballVector.x);
+            saveData.ball_y.Add(ballVector.y);
+            ballVector = s_instance.ball[i].GetVelocity();
+            saveData.ball_velx.Add(ballVector.x);
+            saveData.ball_vely.Add(ballVector.y);
         }
         return saveData;
     }
