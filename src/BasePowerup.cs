@@ -211,11 +211,11 @@ public class BasePowerup : MonoBehaviour
             // those moving up.
             if (physics.velocity.y < 0)
             {
-                Vector3 seekToball = GameController.GetPlayerA().transform.position - transform.position;
+                Vector3 toPaddle = GameController.GetPlayerA().transform.position - transform.position;
                 // Pull fades with squared distance: at 1000 units, 1000000 * 0.0000008 = 0.8, so
                 // intensity is 0.2; from about 1118 units on it is 0.
-                float intensity = 1.0f - Mathf.Clamp01(seekToball.sqrMagnitude * 0.0000008f);
-                attract_addition = seekToball.normalized * GameController.GetBall(0).GetSpeed() * intensity;
+                float intensity = 1.0f - Mathf.Clamp01(toPaddle.sqrMagnitude * 0.0000008f);
+                attract_addition = toPaddle.normalized * GameController.GetBall(0).GetSpeed() * intensity;
 
                 physics.AddForce(attract_addition * 0.02f, ForceMode2D.Impulse);
             }
@@ -225,9 +225,9 @@ public class BasePowerup : MonoBehaviour
         {
             if (physics.velocity.y > 0)
             {
-                Vector3 seekToball = GameController.GetPlayerB().transform.position - transform.position;
-                float intensity = 1.0f - Mathf.Clamp01(seekToball.sqrMagnitude * 0.0000008f);
-                attract_addition = seekToball.normalized * GameController.GetBall(0).GetSpeed() * intensity;
+                Vector3 toPaddle = GameController.GetPlayerB().transform.position - transform.position;
+                float intensity = 1.0f - Mathf.Clamp01(toPaddle.sqrMagnitude * 0.0000008f);
+                attract_addition = toPaddle.normalized * GameController.GetBall(0).GetSpeed() * intensity;
 
                 physics.AddForce(attract_addition * 0.02f, ForceMode2D.Impulse);
             }

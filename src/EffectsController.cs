@@ -91,33 +91,33 @@ public class EffectsController : MonoBehaviour
 
 		GameObject obj = null;
 		GameObject tempHolder = null;
-		List<string> keys2 = new List<string>(EffectPrefab.Keys);
+		List<string> prefabKeys = new List<string>(EffectPrefab.Keys);
 
 		EffectDefinition def = null;
-		for(int c=0; c<keys2.Count; c++)
+		for(int c=0; c<prefabKeys.Count; c++)
 		{
-			def = GetDef(keys2[c]);
+			def = GetDef(prefabKeys[c]);
 			if (def != null)
 			{
-				tempHolder = new GameObject(keys2[c]+"_Holder");
+				tempHolder = new GameObject(prefabKeys[c]+"_Holder");
 				tempHolder.transform.parent = transform;
 				tempHolder.transform.localPosition = Vector3.zero;
-				EffectHolder.Add(keys2[c], tempHolder.transform);
+				EffectHolder.Add(prefabKeys[c], tempHolder.transform);
 
-				Effects.Add(keys2[c], new List<ParticleSystem>());
-				currentEffect.Add(keys2[c], 0);
+				Effects.Add(prefabKeys[c], new List<ParticleSystem>());
+				currentEffect.Add(prefabKeys[c], 0);
 
 				for (int i = 0; i < def.count; i++)
 				{
 					// def.count sets the pool size; a count of 0 leaves an empty list, and
 					// ShowEffect then shows nothing.
 					obj = GameObject.Instantiate(def.prefab);
-					obj.transform.name = keys2[c]+"_"+i.ToString();
-					obj.transform.SetParent(EffectHolder[keys2[c]], false);
+					obj.transform.name = prefabKeys[c]+"_"+i.ToString();
+					obj.transform.SetParent(EffectHolder[prefabKeys[c]], false);
 					obj.transform.localPosition = Vector3.zero;
 					obj.SetActive(false);
 					
-					Effects[keys2[c]].Add(obj.GetComponent<ParticleSystem>());
+					Effects[prefabKeys[c]].Add(obj.GetComponent<ParticleSystem>());
 				}
 			}
 		}
@@ -130,14 +130,14 @@ public class EffectsController : MonoBehaviour
 	EffectDefinition GetDef(string id)
 	{
 		int index = -1;
-		int hold = -1;
+		int bestLevel = -1;
 		if (EffectPrefab.ContainsKey(id))
 		{
 			for (int i = 0; i < EffectPrefab[id].Count; i++)
 			{
-				if (EffectPrefab[id][i].detailLevel > hold)
+				if (EffectPrefab[id][i].detailLevel > bestLevel)
 				{
-					hold = EffectPrefab[id][i].detailLevel;
+					bestLevel = EffectPrefab[id][i].detailLevel;
 					index = i;
 				}
 			}

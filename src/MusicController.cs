@@ -222,46 +222,46 @@ public class MusicController : MonoBehaviour, AudioProcessor.AudioCallbacks
 				Destroy(audioSource.GetComponent<AudioProcessor>());
 				processor = null;
 			}
-			float[] spent = new float[5];
+			float[] mutedSpectrum = new float[5];
 			for (int i = 0; i< 5; i++)
             {
 				// The levels fall off with the band: 0.005, 0.004, 0.003, 0.002, 0.001.
-				spent[i] = (5 - i) * .001f;
+				mutedSpectrum[i] = (5 - i) * .001f;
             }
 			for (int i = 0; i < myLowestParticles.Length; i++)
 			{
 				// Emission here uses a band index one higher than the distance does, unlike
 				// onSpectrum.
-				myLowestParticles[i].SetEmissionRate(GetEmission(spent[0], 2));
-				float emitDist = GetDistance(spent[0], 1);
+				myLowestParticles[i].SetEmissionRate(GetEmission(mutedSpectrum[0], 2));
+				float emitDist = GetDistance(mutedSpectrum[0], 1);
 				myLowestParticles[i].transform.localPosition = new Vector3(emitDist * (i == 2 ? -1 : i == 0 ? 1 : 0), 0, 0);
 			}
 
 			for (int i = 0; i < myLowParticles.Length; i++)
 			{
-				myLowParticles[i].SetEmissionRate(GetEmission(spent[1], 3));
-				float emitDist = GetDistance(spent[1], 2);
+				myLowParticles[i].SetEmissionRate(GetEmission(mutedSpectrum[1], 3));
+				float emitDist = GetDistance(mutedSpectrum[1], 2);
 				myLowParticles[i].transform.localPosition = new Vector3(emitDist * (i == 2 ? -1 : i == 0 ? 1 : 0), 0, 0);
 			}
 
 			for (int i = 0; i < myMidParticles.Length; i++)
 			{
-				myMidParticles[i].SetEmissionRate(GetEmission(spent[2], 4));
-				float emitDist = GetDistance(spent[2], 3);
+				myMidParticles[i].SetEmissionRate(GetEmission(mutedSpectrum[2], 4));
+				float emitDist = GetDistance(mutedSpectrum[2], 3);
 				myMidParticles[i].transform.localPosition = new Vector3(emitDist * (i == 2 ? -1 : i == 0 ? 1 : 0), 0, 0);
 			}
 
 			for (int i = 0; i < myHighParticles.Length; i++)
 			{
-				myHighParticles[i].SetEmissionRate(GetEmission(spent[3], 5));
-				float emitDist = GetDistance(spent[3], 4);
+				myHighParticles[i].SetEmissionRate(GetEmission(mutedSpectrum[3], 5));
+				float emitDist = GetDistance(mutedSpectrum[3], 4);
 				myHighParticles[i].transform.localPosition = new Vector3(emitDist * (i == 2 ? -1 : i == 0 ? 1 : 0), 0, 0);
 			}
 
 			for (int i = 0; i < myHightestParticles.Length; i++)
 			{
-				myHightestParticles[i].SetEmissionRate(GetEmission(spent[4], 6));
-				float emitDist = GetDistance(spent[4], 5);
+				myHightestParticles[i].SetEmissionRate(GetEmission(mutedSpectrum[4], 6));
+				float emitDist = GetDistance(mutedSpectrum[4], 5);
 				myHightestParticles[i].transform.localPosition = new Vector3(emitDist * (i == 2 ? -1 : i == 0 ? 1 : 0), 0, 0);
 			}
 

@@ -189,21 +189,21 @@ public class Paddle : MonoBehaviour {
 				}
 
 				//add powerup to list
-				PowerupDefinition	pdef2 = null;
+				PowerupDefinition	existingDef = null;
 				// Finds the insert index: the list is kept ordered by descending priority, and
 				// among equal priority, entries with at least pdef.time remaining stay ahead of
 				// the new one. With no match pi ends at Count and the power-up is appended.
 				int pi = 0;
 				for(pi = 0; pi < PowerUp.Count; pi++)
 				{
-					pdef2 = Definitions.GetPowerup(PowerUp[pi]);
-					if(pdef.priority > pdef2.priority)
+					existingDef = Definitions.GetPowerup(PowerUp[pi]);
+					if(pdef.priority > existingDef.priority)
 					{
 						
 						
 						break;
 					}
-					else if(pdef.priority == pdef2.priority)
+					else if(pdef.priority == existingDef.priority)
 					{
 						// Remaining time of the existing entry, e.g. duration 10 started 4 seconds
 						// ago leaves 6.
@@ -283,8 +283,7 @@ public class Paddle : MonoBehaviour {
 	public void ResetPosition()
 	{
 		target = 0.5f;
-		float position = 0.5f;
-		SetCurrentPosition(position);
+		SetCurrentPosition(0.5f);
 	}
 
 	float GetSpeed()
