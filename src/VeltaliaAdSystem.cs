@@ -12,12 +12,12 @@ public class AdNetworkSorter : Comparer<VeltaliaBaseAdNetwork>
 {
     public override int Compare(VeltaliaBaseAdNetwork x, VeltaliaBaseAdNetwork y)
     {
-        AdNetworkDefinition _1 = VeltaliaAdSystem.GetAdNetworkDefinitionByID(x.myId);
-        AdNetworkDefinition _2 = VeltaliaAdSystem.GetAdNetworkDefinitionByID(y.myId);
+        AdNetworkDefinition defX = VeltaliaAdSystem.GetAdNetworkDefinitionByID(x.myId);
+        AdNetworkDefinition defY = VeltaliaAdSystem.GetAdNetworkDefinitionByID(y.myId);
 
         // Negation reverses the order, so a network with priority 10 sorts before one with
         // priority 2.
-        return -_1.priority.CompareTo(_2.priority);
+        return -defX.priority.CompareTo(defY.priority);
     }
 }
 
@@ -138,12 +138,12 @@ public class VeltaliaAdSystem : MonoBehaviour
         {
             go = new GameObject("VeltaliaAdSystem");
         }
-        VeltaliaAdSystem ss = go.GetComponent<VeltaliaAdSystem>();
-        if (ss == null)
+        VeltaliaAdSystem adSystem = go.GetComponent<VeltaliaAdSystem>();
+        if (adSystem == null)
         {
-            ss = go.AddComponent<VeltaliaAdSystem>();
+            adSystem = go.AddComponent<VeltaliaAdSystem>();
         }
-        _instance = ss;
+        _instance = adSystem;
 
         // Secrets are replaced each call but only read by ForceStart, which clears them
         // afterwards.
@@ -153,7 +153,7 @@ public class VeltaliaAdSystem : MonoBehaviour
             def_networks = networks;
             def_campaigns = campaigns;
             def_loaded = true;
-            ss.ForceStart();
+            adSystem.ForceStart();
         }
     }
 
@@ -241,24 +241,24 @@ public class VeltaliaAdSystem : MonoBehaviour
                 }
             }
             GameObject go = new GameObject(def.name);
-            VeltaliaBaseAdNetwork di = null;
+            VeltaliaBaseAdNetwork network = null;
             // Only known names get a component; others still get an empty child object but no
             // active network.
             switch(def.name)
             {
                 case "supersonic":
                 {
-                    di = go.AddComponent<SuperSonicAdNetwork>();
+                    network = go.AddComponent<SuperSonicAdNetwork>();
                 }break;
                 case "TestAdNetwork":
                 {
-                    di = go.AddComponent<TestAdNetwork>();
+                    network = go.AddComponent<TestAdNetwork>();
                 }break;
             }
-            if(di != null)
+            if(network != null)
             {
-                active_networks.Add(di);
-                di.LoadFromDef(def, secrets);
+                active_networks.Add(network);
+                network.LoadFromDef(def, secrets);
             }
             go.transform.parent = this.transform;
         }
@@ -267,18 +267,18 @@ public class VeltaliaAdSystem : MonoBehaviour
         secrets_holder.Clear();
 
         // Initialize network-managers.
-        List<string> ss = new List<string>();
+        List<string> activatedNetworks = new List<string>();
         for(int i = 0; i < active_networks.Count; ++i)
         {
             // Manually initialized networks are left out of the reported list even though they
             // count toward the success flag.
             if(active_networks[i].manualInit == false)
             {
-                ss.Add(active_networks[i].myId);
+                activatedNetworks.Add(active_networks[i].myId);
             }
         }
 
-        VeltaliaAdEvents.OnInitialize(active_networks.Count > 0, ss);
+        VeltaliaAdEvents.OnInitialize(active_networks.Count > 0, activatedNetworks);
         StartCoroutine(cacheOnStart());
     }
 
@@ -298,12 +298,12 @@ public class VeltaliaAdSystem : MonoBehaviour
         yield return new WaitForSeconds(5.0f);
         for(int i = 0; i < def_campaigns.Count; ++i)
         {
-            AdCampaignDefinition ii = def_campaigns[i];
-            if(!ii.attemptCacheOnStart)
+            AdCampaignDefinition campaign = def_campaigns[i];
+            if(!campaign.attemptCacheOnStart)
             {
                 continue;
             }
-            VeltaliaAdEvents.OnCanShowAdRequest(ii.id, new Dictionary<string, object>());
+            VeltaliaAdEvents.OnCanShowAdRequest(campaign.id, new Dictionary<string, object>());
         }
     }
 
@@ -426,81 +426,81 @@ public class VeltaliaAdSystem : MonoBehaviour
         // Sends a failure and stops there.
         if(!_started)
         {
-            Dictionary<string, object> o;
-            o = new Dictionary<string, object>(extra);
-            if(o.ContainsKey("error"))
+            Dictionary<string, object> failure;
+            failure = new Dictionary<string, object>(extra);
+            if(failure.ContainsKey("error"))
             {
-                o["error"] = "GAS has not been initialized.";
+                failure["error"] = "GAS has not been initialized.";
             }
             else
             {
-                o.Add("error","GAS has not been initialized.");
+                failure.Add("error","GAS has not been initialized.");
             }
-            VeltaliaAdEvents.OnCanShowAdResponse(campaignDef == null ? id : campaignDef.id, false, o);
+            VeltaliaAdEvents.OnCanShowAdResponse(campaignDef == null ? id : campaignDef.id, false, failure);
             return;
         }
         if(campaignDef == null)
         {
-            Dictionary<string, object> o;
-            o = new Dictionary<string, object>(extra);
-            if(o.ContainsKey("error"))
+            Dictionary<string, object> failure;
+            failure = new Dictionary<string, object>(extra);
+            if(failure.ContainsKey("error"))
             {
-                o["error"] = "Need a campaign id to be able to track.";
+                failure["error"] = "Need a campaign id to be able to track.";
             }
             else
             {
-                o.Add("error","Need a campaign id to be able to track.");
+                failure.Add("error","Need a campaign id to be able to track.");
             }
-            VeltaliaAdEvents.OnCanShowAdResponse(id, false, o);
+            VeltaliaAdEvents.OnCanShowAdResponse(id, false, failure);
             return;
         }
         extra = AddCampaignIntoExtra(campaignDef, extra);
         // Get latest play timestamp
-        Dictionary<string, object> m1 = new Dictionary<string, object>();
+        Dictionary<string, object> campaignQuery = new Dictionary<string, object>();
         Dictionary<string, object> requestedPlayed = null;
         // Starts at MinValue so any parsed timestamp beats it; a failed parse leaves 0.
         long requestedPlayedTimestamp = long.MinValue;
-        long totalE = 0;
-        m1.Add("campaign_id", id);
+        long playedTimestamp = 0;
+        campaignQuery.Add("campaign_id", id);
         for(int i = 0; i < active_networks.Count; ++i)
         {
-            Dictionary<string, object> ss = active_networks[i].GetLatestPlayedExtra(m1);
-            if(ss != null)
+            Dictionary<string, object> latestPlayed = active_networks[i].GetLatestPlayedExtra(campaignQuery);
+            if(latestPlayed != null)
             {
                 // Timestamps are DateTime binary values stored as strings, read back with
                 // FromBinary as UTC.
-                long.TryParse(ss["played_timestamp"] as string, out totalE);
-                if(totalE > requestedPlayedTimestamp)
+                long.TryParse(latestPlayed["played_timestamp"] as string, out playedTimestamp);
+                if(playedTimestamp > requestedPlayedTimestamp)
                 {
-                    requestedPlayedTimestamp = totalE;
-                    requestedPlayed = ss;
+                    requestedPlayedTimestamp = playedTimestamp;
+                    requestedPlayed = latestPlayed;
                 }
             }
         }
         if(requestedPlayed != null)
         {
-            var c1 = System.DateTime.SpecifyKind(System.DateTime.FromBinary(requestedPlayedTimestamp), System.DateTimeKind.Utc);
-            var r1 = (int)System.DateTime.UtcNow.Subtract(c1).TotalSeconds;
+            var playedAt = System.DateTime.SpecifyKind(System.DateTime.FromBinary(requestedPlayedTimestamp), System.DateTimeKind.Utc);
+            var secondsSincePlayed = (int)System.DateTime.UtcNow.Subtract(playedAt).TotalSeconds;
             // Cool-down: with invalidateForSeconds 300 and a play 120 seconds ago, the request is
             // refused.
-            if(r1 < campaignDef.invalidateForSeconds)
+            if(secondsSincePlayed < campaignDef.invalidateForSeconds)
             {
-                Dictionary<string, object> p12;
-                p12 = new Dictionary<string, object>(extra);
-                if(p12.ContainsKey("error"))
+                Dictionary<string, object> invalidated;
+                invalidated = new Dictionary<string, object>(extra);
+                if(invalidated.ContainsKey("error"))
                 {
-                    p12["error"] = "Cannot request ad. Campaign invalidated temporarily. " + campaignDef.id;
+                    invalidated["error"] = "Cannot request ad. Campaign invalidated temporarily. " + campaignDef.id;
                 }
                 else
                 {
-                    p12.Add("error","Cannot request ad. Campaign invalidated temporarily. " + campaignDef.id);
+                    invalidated.Add("error","Cannot request ad. Campaign invalidated temporarily. " + campaignDef.id);
                 }
-                VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, false, p12);
+                VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, false, invalidated);
                 return;
             }
         }
-        AdNetworkSorter p = new AdNetworkSorter();
-        List<VeltaliaBaseAdNetwork> h = new List<VeltaliaBaseAdNetwork>();
+        AdNetworkSorter sorter = new AdNetworkSorter();
+        List<VeltaliaBaseAdNetwork> networks = new List<VeltaliaBaseAdNetwork>();
         for(int i = 0; i < active_networks.Count; ++i)
         {
             // An empty useNetworks list allows every active network; names in network_failure are
@@ -509,217 +509,217 @@ public class VeltaliaAdSystem : MonoBehaviour
             {
                 if(extra.ContainsKey("network_failure"))
                 {
-                    List<string> t = extra["network_failure"] as List<string>;
-                    if(t.Contains(active_networks[i].myName))
+                    List<string> failedNetworks = extra["network_failure"] as List<string>;
+                    if(failedNetworks.Contains(active_networks[i].myName))
                     {
                         continue;
                     }
                 }
-                h.Add(active_networks[i]);
+                networks.Add(active_networks[i]);
             }
         }
-        h.Sort(p);
+        networks.Sort(sorter);
         int selectIndex = -1;
-        for(int i = 0; i < h.Count; ++i)
+        for(int i = 0; i < networks.Count; ++i)
         {
             // The first cached hit in priority order wins; selectIndex picks the ad type from
             // applicableAdTypes.
-            if(h[i].AdCached(campaignDef.id, extra, out selectIndex))
+            if(networks[i].AdCached(campaignDef.id, extra, out selectIndex))
             {
-                Dictionary<string, object> o;
-                o = new Dictionary<string, object>(extra);
-                if(o.ContainsKey("type"))
+                Dictionary<string, object> response;
+                response = new Dictionary<string, object>(extra);
+                if(response.ContainsKey("type"))
                 {
-                    o["type"] = campaignDef.applicableAdTypes[selectIndex];
+                    response["type"] = campaignDef.applicableAdTypes[selectIndex];
                 }
                 else
                 {
-                    o.Add("type", campaignDef.applicableAdTypes[selectIndex]);
+                    response.Add("type", campaignDef.applicableAdTypes[selectIndex]);
                 }
-                if(o.ContainsKey("network"))
+                if(response.ContainsKey("network"))
                 {
-                    o["network"] = h[i].myName;
+                    response["network"] = networks[i].myName;
                 }
                 else
                 {
-                    o.Add("network", h[i].myName);
+                    response.Add("network", networks[i].myName);
                 }
-                if(o.ContainsKey("campaign_id"))
+                if(response.ContainsKey("campaign_id"))
                 {
-                    o["campaign_id"] = campaignDef.id;
+                    response["campaign_id"] = campaignDef.id;
                 }
                 else
                 {
-                    o.Add("campaign_id", campaignDef.id);
+                    response.Add("campaign_id", campaignDef.id);
                 }
-                VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, true, o);
+                VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, true, response);
                 return;
             }
         }
         // Only the first network able to cache one of the types starts caching; the answer then
         // comes later from the network.
-        for(int i = 0; i < h.Count; ++i)
+        for(int i = 0; i < networks.Count; ++i)
         {
-            if(h[i].SafeToCache())
+            if(networks[i].SafeToCache())
             {
                 for(int j = 0; j < campaignDef.applicableAdTypes.Count; ++j)
                 {
-                    if(h[i].Can(campaignDef.applicableAdTypes[j]))
+                    if(networks[i].Can(campaignDef.applicableAdTypes[j]))
                     {
-                        h[i].Cache(campaignDef.applicableAdTypes[j], extra);
+                        networks[i].Cache(campaignDef.applicableAdTypes[j], extra);
                         return;
                     }
                 }
             }
         }
-        Dictionary<string, object> oo;
-        oo = new Dictionary<string, object>(extra);
-        if(oo.ContainsKey("error"))
+        Dictionary<string, object> unavailable;
+        unavailable = new Dictionary<string, object>(extra);
+        if(unavailable.ContainsKey("error"))
         {
-            oo["error"] = "Unable to cache an ad on any networks. " + campaignDef.id;
+            unavailable["error"] = "Unable to cache an ad on any networks. " + campaignDef.id;
         }
         else
         {
-            oo.Add("error","Unable to cache an ad on any networks. " + campaignDef.id);
+            unavailable.Add("error","Unable to cache an ad on any networks. " + campaignDef.id);
         }
-        VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, false, oo);
+        VeltaliaAdEvents.OnCanShowAdResponse(campaignDef.id, false, unavailable);
     }
 
     private void playAdRequest(string id, Dictionary<string, object> extra)
     {
-        Dictionary<string, object> o;
+        Dictionary<string, object> failure;
         AdCampaignDefinition campaignDef = GetAdCampaignDefinitionByID(id);
         // As in the can-show path, a failure is sent and the request ends.
         if(!_started)
         {
-            o = new Dictionary<string, object>(extra);
-            if(o.ContainsKey("error"))
+            failure = new Dictionary<string, object>(extra);
+            if(failure.ContainsKey("error"))
             {
-                o["error"] = "GAS has not been initialized.";
+                failure["error"] = "GAS has not been initialized.";
             }
             else
             {
-                o.Add("error","GAS has not been initialized.");
+                failure.Add("error","GAS has not been initialized.");
             }
-            VeltaliaAdEvents.OnAdFailedResponse(campaignDef == null ? id : campaignDef.id, o["error"] as string, o);
+            VeltaliaAdEvents.OnAdFailedResponse(campaignDef == null ? id : campaignDef.id, failure["error"] as string, failure);
             return;
         }
         if(campaignDef == null)
         {
-            o = new Dictionary<string, object>(extra);
-            if(o.ContainsKey("error"))
+            failure = new Dictionary<string, object>(extra);
+            if(failure.ContainsKey("error"))
             {
-                o["error"] = "Need a campaign id to be able to track.";
+                failure["error"] = "Need a campaign id to be able to track.";
             }
             else
             {
-                o.Add("error","Need a campaign id to be able to track.");
+                failure.Add("error","Need a campaign id to be able to track.");
             }
-            VeltaliaAdEvents.OnAdFailedResponse(id, o["error"] as string, o);
+            VeltaliaAdEvents.OnAdFailedResponse(id, failure["error"] as string, failure);
             return;
         }
         extra = AddCampaignIntoExtra(campaignDef, extra);
         // Get latest play timestamp
-        Dictionary<string, object> m1 = new Dictionary<string, object>();
+        Dictionary<string, object> campaignQuery = new Dictionary<string, object>();
         Dictionary<string, object> requestedPlayed = null;
         long requestedPlayedTimestamp = long.MinValue;
-        long totalE = 0;
-        m1.Add("campaign_id", id);
+        long playedTimestamp = 0;
+        campaignQuery.Add("campaign_id", id);
         for(int i = 0; i < active_networks.Count; ++i)
         {
-            Dictionary<string, object> ss = active_networks[i].GetLatestPlayedExtra(m1);
-            if(ss != null)
+            Dictionary<string, object> latestPlayed = active_networks[i].GetLatestPlayedExtra(campaignQuery);
+            if(latestPlayed != null)
             {
-                long.TryParse(ss["played_timestamp"] as string, out totalE);
-                if(totalE > requestedPlayedTimestamp)
+                long.TryParse(latestPlayed["played_timestamp"] as string, out playedTimestamp);
+                if(playedTimestamp > requestedPlayedTimestamp)
                 {
-                    requestedPlayedTimestamp = totalE;
-                    requestedPlayed = ss;
+                    requestedPlayedTimestamp = playedTimestamp;
+                    requestedPlayed = latestPlayed;
                 }
             }
         }
         if(requestedPlayed != null)
         {
-            var c1 = System.DateTime.SpecifyKind(System.DateTime.FromBinary(requestedPlayedTimestamp), System.DateTimeKind.Utc);
-            var r1 = (int)System.DateTime.UtcNow.Subtract(c1).TotalSeconds;
-            if(r1 < campaignDef.invalidateForSeconds)
+            var playedAt = System.DateTime.SpecifyKind(System.DateTime.FromBinary(requestedPlayedTimestamp), System.DateTimeKind.Utc);
+            var secondsSincePlayed = (int)System.DateTime.UtcNow.Subtract(playedAt).TotalSeconds;
+            if(secondsSincePlayed < campaignDef.invalidateForSeconds)
             {
-                Dictionary<string, object> p12;
-                p12 = new Dictionary<string, object>(extra);
-                if(p12.ContainsKey("error"))
+                Dictionary<string, object> invalidated;
+                invalidated = new Dictionary<string, object>(extra);
+                if(invalidated.ContainsKey("error"))
                 {
-                    p12["error"] = "This campaign needs " + (campaignDef.invalidateForSeconds - r1) + " seconds to pass to play. " + campaignDef.id;
+                    invalidated["error"] = "This campaign needs " + (campaignDef.invalidateForSeconds - secondsSincePlayed) + " seconds to pass to play. " + campaignDef.id;
                 }
                 else
                 {
-                    p12.Add("error","This campaign needs " + (campaignDef.invalidateForSeconds - r1) + " seconds to pass to play. " + campaignDef.id);
+                    invalidated.Add("error","This campaign needs " + (campaignDef.invalidateForSeconds - secondsSincePlayed) + " seconds to pass to play. " + campaignDef.id);
                 }
                 // With a 300 second cool-down and 120 elapsed, the message says 180 seconds
                 // remain.
-                VeltaliaAdEvents.OnAdFailedResponse(campaignDef.id, "This campaign needs " + (campaignDef.invalidateForSeconds - r1) + " seconds to pass to play. " + campaignDef.id, p12);
+                VeltaliaAdEvents.OnAdFailedResponse(campaignDef.id, "This campaign needs " + (campaignDef.invalidateForSeconds - secondsSincePlayed) + " seconds to pass to play. " + campaignDef.id, invalidated);
                 return;
             }
         }
-        AdNetworkSorter p = new AdNetworkSorter();
-        List<VeltaliaBaseAdNetwork> h = new List<VeltaliaBaseAdNetwork>();
+        AdNetworkSorter sorter = new AdNetworkSorter();
+        List<VeltaliaBaseAdNetwork> networks = new List<VeltaliaBaseAdNetwork>();
         for(int i = 0; i < active_networks.Count; ++i)
         {
             if(extra.ContainsKey("network_failure"))
             {
-                List<string> t = extra["network_failure"] as List<string>;
-                if(t.Contains(active_networks[i].myName))
+                List<string> failedNetworks = extra["network_failure"] as List<string>;
+                if(failedNetworks.Contains(active_networks[i].myName))
                 {
                     continue;
                 }
             }
             if(campaignDef.useNetworks.Count == 0 || campaignDef.useNetworks.Contains(active_networks[i].myName))
             {
-                h.Add(active_networks[i]);
+                networks.Add(active_networks[i]);
             }
         }
-        h.Sort(p);
+        networks.Sort(sorter);
         int selectIndex = -1;
-        for(int i = 0; i < h.Count; ++i)
+        for(int i = 0; i < networks.Count; ++i)
         {
-            if(h[i].AdCached(campaignDef.id, extra, out selectIndex))
+            if(networks[i].AdCached(campaignDef.id, extra, out selectIndex))
             {
-                h[i].Play(campaignDef.applicableAdTypes[selectIndex], extra);
+                networks[i].Play(campaignDef.applicableAdTypes[selectIndex], extra);
                 return;
             }
         }
-        for(int i = 0; i < h.Count; ++i)
+        for(int i = 0; i < networks.Count; ++i)
         {
-            if(h[i].SafeToCache())
+            if(networks[i].SafeToCache())
             {
                 for(int j = 0; j < campaignDef.applicableAdTypes.Count; ++j)
                 {
-                    if(h[i].Can(campaignDef.applicableAdTypes[j]))
+                    if(networks[i].Can(campaignDef.applicableAdTypes[j]))
                     {
                         // Networks that can cache from play are told to play directly; the others
                         // cache with a play marker so playback can follow.
-                        if(h[i].canCacheFromPlay)
+                        if(networks[i].canCacheFromPlay)
                         {
                             // Skip caching for this network since it doesn't have anything cached and play supports it.
-                            h[i].Play(campaignDef.applicableAdTypes[j], extra);
+                            networks[i].Play(campaignDef.applicableAdTypes[j], extra);
                             return;
                         }
-                        h[i].Cache(campaignDef.applicableAdTypes[j], extra, "play");
+                        networks[i].Cache(campaignDef.applicableAdTypes[j], extra, "play");
                         return;
                     }
                 }
             }
         }
-        Dictionary<string, object> oo;
-        oo = new Dictionary<string, object>(extra);
-        if(oo.ContainsKey("error"))
+        Dictionary<string, object> unavailable;
+        unavailable = new Dictionary<string, object>(extra);
+        if(unavailable.ContainsKey("error"))
         {
-            oo["error"] = "Unable to play an ad on any networks. " + campaignDef.id;
+            unavailable["error"] = "Unable to play an ad on any networks. " + campaignDef.id;
         }
         else
         {
-            oo.Add("error","Unable to play an ad on any networks. " + campaignDef.id);
+            unavailable.Add("error","Unable to play an ad on any networks. " + campaignDef.id);
         }
         // The response text differs from the error stored in extra.
-        VeltaliaAdEvents.OnAdFailedResponse(campaignDef.id, "All defined ad networks are used up for this campaign. " + campaignDef.id , oo);
+        VeltaliaAdEvents.OnAdFailedResponse(campaignDef.id, "All defined ad networks are used up for this campaign. " + campaignDef.id , unavailable);
     }
 }

@@ -294,8 +294,8 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
     {
         history.Sort();
 
-        int a = 0;
-        int b = 0;
+        int playsInHour = 0;
+        int playsInDay = 0;
 
         for (int i = history.Count - 1; i >= 0; i--)
         {
@@ -303,16 +303,16 @@ public abstract class VeltaliaBaseAdNetwork : MonoBehaviour
             TimeSpan interval = DateTime.UtcNow.Subtract(history[i]);
             if (interval.TotalHours <= 1)
             {
-                a++;
+                playsInHour++;
             }
             if (interval.TotalDays <= 1)
             {
-                b++;
+                playsInDay++;
             }
         }
 
         // A limit of 0 means unlimited.
-        return ((a < maxHour || maxHour == 0) && (b < maxDay || maxDay == 0));
+        return ((playsInHour < maxHour || maxHour == 0) && (playsInDay < maxDay || maxDay == 0));
     }
 
     /// <summary>
