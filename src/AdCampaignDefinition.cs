@@ -20,8 +20,6 @@ public class AdCampaignDefinition {
 
     public System.Collections.Generic.Dictionary<string, object> arguments = new System.Collections.Generic.Dictionary<string, object>();
 
-    private static System.Collections.Generic.Dictionary<string, int> hf;
-
     public AdCampaignDefinition() { }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 
 /// <summary>
 /// Turns scene-change events into panel visibility and keeps a short back history for GoBack.
@@ -31,8 +30,6 @@ public class HUDController : MonoBehaviour {
     GameScenes originalScene = GameScenes.NONE;
 	GameScenes lastScene = GameScenes.NONE;
 	GameScenes currentScene;
-
-	static Action nw;
 
 	void Start () {
 		EventController.SceneChanged += HandleGameSceneChanged;

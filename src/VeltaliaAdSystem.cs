@@ -27,7 +27,6 @@ public class VeltaliaAdSystem : MonoBehaviour
     private bool _enabled = false;
     private bool _attemptedCacheOnLoad = false;
     private List<VeltaliaBaseAdNetwork> active_networks = new List<VeltaliaBaseAdNetwork>();
-    private static Dictionary<string, int> he;
 
     private static List<AdNetworkDefinition> def_networks = new List<AdNetworkDefinition>();
     private static List<AdCampaignDefinition> def_campaigns = new List<AdCampaignDefinition>();
