@@ -225,12 +225,6 @@ public class AnalyticSystem : MonoBehaviour
 			}
 		}
 		
-		string paramString = string.Empty;
-		if (param.Count > 0)
-		{
-			paramString = param[keys[0]] is string ? param[keys[0]] as string : param[keys[0]].ToString();
-		}
-		
 		// Firebase parameters keep their type: int as long, float as double, anything else as a
 		// string.
 		Parameter[] p = new Parameter[param.Count];
@@ -275,16 +269,13 @@ public class AnalyticSystem : MonoBehaviour
 	public static void ReportEvent(string event_name, string param_name, int value)
 	{
 		Dictionary<string, object> param = new Dictionary<string, object>();
-		int? numVal = (int?)value;
-		// Boxed nullable int boxes as a plain int, so the int checks in ReportEvent match it.
-		param.Add(param_name, numVal);
+		param.Add(param_name, value);
 		ReportEvent(event_name, param);
 	}
 	public static void ReportEvent(string event_name, string param_name, float value)
 	{
 		Dictionary<string, object> param = new Dictionary<string, object>();
-		float? numVal = (float?)value;
-		param.Add(param_name, numVal);
+		param.Add(param_name, value);
 		ReportEvent(event_name, param);
 	}
 

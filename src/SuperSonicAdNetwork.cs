@@ -453,11 +453,11 @@ public class SuperSonicAdNetwork : VeltaliaBaseAdNetwork
                 // showRewardedVideo. A null, empty or non-string value falls back to the default
                 // call.
                 if(extra.ContainsKey("superid")) {
-                    string appid = extra["superid"] as string;
-                    if(string.IsNullOrEmpty(appid))
+                    string placement = extra["superid"] as string;
+                    if(string.IsNullOrEmpty(placement))
                         Supersonic.Agent.showRewardedVideo();
                     else
-                        Supersonic.Agent.showRewardedVideo(appid);
+                        Supersonic.Agent.showRewardedVideo(placement);
                 }else {
                     Supersonic.Agent.showRewardedVideo();
                 }
@@ -492,18 +492,18 @@ public class SuperSonicAdNetwork : VeltaliaBaseAdNetwork
                         cached_ads[i]["campaign_id"] = extra["campaign_id"];
                     }
                 }
-                Dictionary<string, object> test = cached_ads[i];
-                if (test.ContainsKey("status"))
+                Dictionary<string, object> cached_ad = cached_ads[i];
+                if (cached_ad.ContainsKey("status"))
                 {
-                    test["status"] = "playing";
+                    cached_ad["status"] = "playing";
                 }
                 else
                 {
-                    test.Add("status", "playing");
+                    cached_ad.Add("status", "playing");
                 }
                 // The entry is not removed from cached_ads, so it now sits in both lists.
-                playing_ads.Add(test);
-                return test;
+                playing_ads.Add(cached_ad);
+                return cached_ad;
             }
         }
 
