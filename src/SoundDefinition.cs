@@ -28,7 +28,7 @@ public class SoundDefinition
     /// <summary>
     /// Collection a sound belongs to.
     /// </summary>
-    public int Collection = 3;
+    public int Collection = (int)SoundCollections.SC_NORMAL;
     /// <summary>
     /// Collection the AudioEffects belongs to.
     /// </summary>
