@@ -16,7 +16,7 @@ public class EventController {
 	private static bool enableEventDebugging { get { return false; } }
 
 	// - EVENT DELEGATES
-	public delegate void AnalyticDelegate(string even_name, Dictionary<string, object> parameters);
+	public delegate void AnalyticDelegate(string event_name, Dictionary<string, object> parameters);
 	/// <summary>
 	/// Analytics events carry a name plus a free-form parameter map; the map is passed on as is to
 	/// every handler, so a handler that changes it changes it for the handlers after it.

@@ -355,13 +355,13 @@ public class SaveController : MonoBehaviour
     {
         if (!m_currencyBuffer.ContainsKey(key))
         {
-            CurrencyValue newCurrecny = new CurrencyValue(0);
+            CurrencyValue newCurrency = new CurrencyValue(0);
             if(dontAdd)
-                newCurrecny.NewValue = value;
+                newCurrency.NewValue = value;
             else
-                newCurrecny.Value = value;
+                newCurrency.Value = value;
 
-            m_currencyBuffer.Add(key, newCurrecny);
+            m_currencyBuffer.Add(key, newCurrency);
         }
         else
         {
