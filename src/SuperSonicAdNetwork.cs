@@ -28,7 +28,7 @@ public class SuperSonicAdNetwork : VeltaliaBaseAdNetwork
         DontDestroyOnLoad(gameObject);
         // The SupersonicEvents component raises the static events wired up in ConnectEvents, so it
         // must exist before the agent starts.
-        GameObject supersonicEventsObject = new GameObject("SueprsonicEvents");
+        GameObject supersonicEventsObject = new GameObject("SupersonicEvents");
         supersonicEventsObject.AddComponent<SupersonicEvents>();
 
         Supersonic.Agent.start();
