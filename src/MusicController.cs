@@ -97,7 +97,7 @@ public class MusicController : MonoBehaviour, AudioProcessor.AudioCallbacks
 
     private void Start()
     {
-		EventController.MenuLoaded += HandleDefLoaded;
+		EventController.MenuLoaded += HandleMenuLoaded;
 		EventController.MusicChanged += HandleMusicChanged;
 		EventController.MusicFinished += HandleMusicFinished;
 		EventController.MusicToggled += HandleMuted;
@@ -107,7 +107,7 @@ public class MusicController : MonoBehaviour, AudioProcessor.AudioCallbacks
 	/// With music volume at 0, the particles are first put into the idle layout. A track is then
 	/// queued anyway, using the saved id or a random one if none is saved.
 	/// </summary>
-	void HandleDefLoaded()
+	void HandleMenuLoaded()
 	{
         if(Definitions.Settings.MusicVolume == 0)
         {
@@ -190,7 +190,7 @@ public class MusicController : MonoBehaviour, AudioProcessor.AudioCallbacks
 		if (processor != null) processor.removeAudioCallback(this);
 		EventController.MusicChanged -= HandleMusicChanged;
         EventController.MusicFinished -= HandleMusicFinished;
-        EventController.MenuLoaded -= HandleDefLoaded;
+        EventController.MenuLoaded -= HandleMenuLoaded;
 		EventController.MusicToggled -= HandleMuted;
 	}
 
